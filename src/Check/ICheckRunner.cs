@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Check
+{
+    interface ICheckRunner
+    {
+        int Run(CheckOptions options);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zenranix.MelroDex.Convert;
+
+using System;
+
+public class ConversionException : Exception
+{
+    public ConversionException(string message) : base(message)
+    {
+    }
+}

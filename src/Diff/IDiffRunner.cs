@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Diff
+{
+    public interface IDiffRunner
+    {
+        int Run(DiffOptions options);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.DumpStackTrace
+{
+    public interface IDumpStackTraceRunner
+    {
+        int Run(DumpStackTraceOptions options);
+    }
+}

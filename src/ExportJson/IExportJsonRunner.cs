@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ExportJson
+{
+    public interface IExportJsonRunner
+    {
+        int Run(ExportJsonOptions options);
+    }
+}

@@ -1,0 +1,9 @@
+using Zenranix.CommandLine.Shared;
+
+namespace Zenranix.MelroDex.Module.Version
+{
+    public interface ISetModuleVersionRunner : IRunner<SetModuleVersionOptions>
+    {
+        
+    }
+}

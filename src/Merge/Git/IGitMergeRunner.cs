@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Merge.Git
+{
+    public interface IGitMergeRunner
+    {
+        int Run(GitMergeOptions options);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Module.Version
+{
+    public interface ISetModuleVersionRunner
+    {
+        int Run(SetModuleVersionOptions options);
+    }
+}

@@ -1,0 +1,11 @@
+using Zenranix.CommandLine.Shared;
+using Zenranix.Modeler.Core;
+using System;
+
+namespace Zenranix.MelroDex.Module.Version
+{
+    public interface IShowModuleVersionRunner
+    {
+        int Run(ShowModuleVersionOptions options);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.NativeDepsCollector
+{
+    public interface INativeDepsCollector
+    {
+        int CollectNativeDependencies(CollectNativeDepsOptions options);
+    }
+}

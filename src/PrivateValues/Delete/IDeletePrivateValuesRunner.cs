@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.PrivateValues.Delete
+{
+    interface IDeletePrivateValuesRunner
+    {
+        int Run(DeletePrivateValuesOptions options);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.PrivateValues.Show
+{
+    interface IShowPrivateValuesRunner
+    {
+        int Run();
+    }
+}

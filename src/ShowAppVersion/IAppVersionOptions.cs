@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ShowAppVersion
+{
+    public interface IAppVersionOptions
+    {
+        int Validate();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ShowAppVersion
+{
+    interface ISetAppVersionRunner
+    {
+        int Run(SetAppVersionOptions options);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ShowAppVersion
+{
+    interface IShowAppVersionRunner
+    {
+        int Run(ShowAppVersionOptions options);
+    }
+}

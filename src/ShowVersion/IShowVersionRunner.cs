@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ShowVersion
+{
+    interface IShowVersionRunner
+    {
+        int Run(ShowVersionOptions options);
+    }
+}

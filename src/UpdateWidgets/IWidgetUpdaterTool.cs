@@ -1,0 +1,9 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Zenranix.MelroDex.UpdateWidgets
+{
+    interface IWidgetUpdaterTool
+    {
+        int Update(UpdateWidgetsOptions options);
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using Zenranix.CommandLine.Shared;
+using Zenranix.CommandLine.Shared.Progress;
+using Zenranix.Modeler.Core;
+using Zenranix.Modeler.Projects;
+using Zenranix.Modeler.Utility;
+using Zenranix.Modeler.WebUI.SecurityOverview;
+
+namespace Zenranix.MelroDex.ExportSecurityOverview
+{
+    [Modeler.Utility.Service]
+    public class ExportSecurityOverviewRunner : IExportSecurityOverviewRunner
+    {
+        private Translation.IOutput fs;
+        private Convert.IMprHandler ft;
+        private IFileSystem fu;
+
+        public ExportSecurityOverviewRunner(Translation.IOutput output, Convert.IMprHandler mprHandler, IFileSystem fileSystem)
+        {
+            this.fs = output;
+            this.ft = mprHandler;
+            this.fu = fileSystem;
+        }
+
+        public int Run(ExportSecurityOverviewOptions options)
+        {
+            bool isTargetingConsole = string.IsNullOrEmpty(options.OutputFilePath);
+            if (isTargetingConsole && options.ExportFormat == ExportFormatEnum.xlsx)
+            {
+                this.fs.Error("'--output-file' has to be specified when exporting to 'xlsx'.");
+                return 200;
+            }
+            
+            string filePathToMpr = Path.GetFullPath(options.FilePathToMpr);
+            this.fu.AddAllowedPath(filePathToMpr);
+            string filePathToOutput = "";
+            if (!isTargetingConsole)
+            {
+                filePathToOutput = Path.GetFullPath(options.OutputFilePath);
+                this.fu.AddAllowedPath(filePathToOutput);
+            }
+
+            Result<IProject> project = this.ft.TryLoadMpr(filePathToMpr, true);
+            if (project.Failed)
+            {
+                this.fs.Error("Could not load the App '" + filePathToMpr + "'.");
+                this.fs.Error(project.ErrorMessage);
+                return 400;
+            }
+            IProject value = project.Value;
+            if (value.Security.SecurityLevel != Modeler.Projects.Security.SecurityLevel.Production)
+            {
+                this.fs.Error("Security can only be exported for project that have their security level set to 'Production'.");
+                return 200;
+            }
+            
+            Console.WriteLine("Generating security export to " + (isTargetingConsole ? "console" : filePathToOutput) + ".");
+
+            IExportFormat exportFormat = options.ExportFormat switch
+            {
+                ExportFormatEnum.json => new JsonExportFormat(),
+                ExportFormatEnum.xlsx => new ExcelExportFormat()
+            };
+
+            AppStoreModuleFilter appStoreModuleFilter =
+                options.ExcludeAppStoreModule
+                    ? AppStoreModuleFilter.IncludeOnlyCustomModules
+                    : AppStoreModuleFilter.IncludeAllModules;
+            
+            SecurityReportExport securityReportExport = new SecurityReportExport((IDialogs) null, new SecurityReportService(value, appStoreModuleFilter), exportFormat);
+            ConsoleProgressInfo consoleProgressInfo = new ConsoleProgressInfo(new Terminal());
+            securityReportExport.ExportEntityAccessData(consoleProgressInfo);
+            securityReportExport.ExportDocumentAccessData(consoleProgressInfo);
+            securityReportExport.ExportModuleRoleData(consoleProgressInfo);
+            
+            if (exportFormat is JsonExportFormat jsonExportFormat && isTargetingConsole)
+            {
+                Console.Write(jsonExportFormat.rootObject.ToString());
+                return 0;
+            }
+            
+            if (isTargetingConsole)
+                return 200;
+            
+            securityReportExport.SaveToFile(filePathToOutput);
+            return 0;
+        }
+    }
+}

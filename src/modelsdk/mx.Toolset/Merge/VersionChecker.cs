@@ -1,0 +1,46 @@
+using Zenranix.MelroDex.Merge.Interfaces;
+using Zenranix.Modeler.Storage;
+using Zenranix.Modeler.Utility;
+using Zenranix.Modeler.Utility.Versioning;
+
+namespace Zenranix.MelroDex.Merge
+{
+    [Service]
+    public class VersionChecker : IVersionChecker
+    {
+        private readonly IModelerVersionProvider modelerVersionProvider;
+        private readonly IDatabaseManager databaseManager;
+
+        public VersionChecker(IModelerVersionProvider modelerVersionProvider, IDatabaseManager databaseManager)
+        {
+            this.modelerVersionProvider = modelerVersionProvider;
+            this.databaseManager = databaseManager;
+        }
+
+        public Result CheckVersion(string mineProjectPath, string theirsProjectPath)
+        {
+            var mineVersion = GetVersion(mineProjectPath);
+            var mineVersionCheckResult = modelerVersionProvider.CheckProjectVersion(mineVersion);
+
+            if (mineVersionCheckResult.Failed)
+            {
+                return mineVersionCheckResult;
+            }
+
+            var theirsVersion = GetVersion(theirsProjectPath);
+            var theirsVersionCheckResult = modelerVersionProvider.CheckProjectVersion(theirsVersion);
+
+            if (theirsVersionCheckResult.Failed)
+            {
+                return theirsVersionCheckResult;
+            }
+
+            return Result.Success();
+        }
+
+        private string GetVersion(string projectPath)
+        {
+            return databaseManager.RetrieveMetadata(projectPath).ProductVersion;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.AnalyzeMpr
+{
+    public interface IAnalyzeMprRunner
+    {
+        int Run(AnalyzeMprOptions analyzeMprOptions);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Check
+{
+    public interface IJsonCheckOutputter
+    {
+        void OutputToFile(string filePath, CheckResult result);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.Convert
+{
+    public interface IConversionSettings
+    {
+        void ThrowIfInvalid();
+    }
+}

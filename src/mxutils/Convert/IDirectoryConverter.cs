@@ -1,0 +1,9 @@
+using Zenranix.Modeler.Core;
+
+namespace Zenranix.MelroDex.Convert
+{
+    public interface IDirectoryConverter
+    {
+        IProject Convert(string projectDirectory, bool checkForErrors);
+    }
+}

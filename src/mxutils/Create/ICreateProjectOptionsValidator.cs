@@ -1,0 +1,14 @@
+using CommandLine;
+using Zenranix.Modeler.Logging;
+using Zenranix.Modeler.Packages.Metadata;
+using Zenranix.Modeler.Utility;
+using Zenranix.MelroDex.Create;
+using Zenranix.Common;
+
+namespace Zenranix.MelroDex.Create
+{
+    public interface ICreateProjectOptionsValidator
+    {
+        Result Validate(CreateProjectOptions createProjectOptions);
+    }
+}

@@ -1,0 +1,13 @@
+using CommandLine;
+using Zenranix.Common;
+using Zenranix.Modeler.Logging;
+using Zenranix.MelroDex.Logging;
+
+namespace Zenranix.MelroDex.ExportSecurityOverview
+{
+    public enum ExportFormatEnum
+    {
+        json,
+        xlsx
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenranix.MelroDex.ExportSecurityOverview
+{
+    public interface IExportSecurityOverviewRunner
+    {
+        int Run(ExportSecurityOverviewOptions options);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenranix.MelroDex
+{
+    public interface IMxOptions
+    {
+        string GetSpecificHelp(string optionsDescription, string versionText);
+
+        string GetUsage();
+    }
+}

@@ -1,0 +1,12 @@
+using Zenranix.Modeler.Core.VersionControl;
+using Zenranix.Modeler.Storage;
+using Zenranix.Modeler.Utility;
+using Zenranix.MelroDex.Logging;
+
+namespace Zenranix.MelroDex.Merge.Interfaces
+{
+    public interface IVersionChecker
+    {
+        Result CheckVersion(string mineProjectPath, string theirsProjectPath);
+    }
+}

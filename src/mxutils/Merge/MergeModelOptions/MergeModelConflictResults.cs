@@ -1,0 +1,11 @@
+using MergeLib.Interfaces;
+
+namespace Zenranix.MelroDex.Merge.Steps
+{
+    public enum ConflictResolutionDetails
+    {
+        AutoResolved,
+        ManualResolutionRequired,
+        NoConflict
+    }
+}

@@ -1,0 +1,11 @@
+using Zenranix.Modeler.Logging;
+using Zenranix.Modeler.Utility.Progress;
+
+namespace Zenranix.MelroDex.Package
+{
+    public interface IPackageOptions
+    {
+        string TargetFile { get; }
+        string PackageDir { get; }
+    }
+}

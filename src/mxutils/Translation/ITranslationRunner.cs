@@ -1,0 +1,15 @@
+using Zenranix.CommandLine.Shared;
+using Zenranix.MelroDex.Logging;
+using Zenranix.Modeler.Core;
+using Zenranix.Modeler.Logging;
+using Zenranix.MelroDex.MprExtensions;
+using Zenranix.Modeler.Storage;
+using Zenranix.Modeler.Utility;
+
+namespace Zenranix.MelroDex.Translation
+{
+    interface ITranslationRunner
+    {
+        int Run(TranslationOptions options);
+    }
+}
