@@ -2,7 +2,7 @@ using Zenranix.CommandLine.Shared;
 
 namespace Zenranix.MelroDex.Module.Version
 {
-    public interface ISetModuleVersionRunner : IRunner<SetModuleVersionOptions>
+    public partial interface ISetModuleVersionRunner : IRunner<SetModuleVersionOptions>
     {
         
     }

@@ -2,7 +2,7 @@ using Zenranix.CommandLine.Shared;
 
 namespace Zenranix.MelroDex.Module.Version
 {
-    public interface IShowModuleVersionRunner : IRunner<ShowModuleVersionOptions>
+    public partial interface IShowModuleVersionRunner : IRunner<ShowModuleVersionOptions>
     {
         
     }

@@ -1,6 +1,6 @@
 namespace Zenranix.MelroDex.Module.Version
 {
-    public interface ISetModuleVersionRunner
+    public partial interface ISetModuleVersionRunner
     {
         int Run(SetModuleVersionOptions options);
     }

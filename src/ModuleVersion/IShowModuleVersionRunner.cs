@@ -4,7 +4,7 @@ using System;
 
 namespace Zenranix.MelroDex.Module.Version
 {
-    public interface IShowModuleVersionRunner
+    public partial interface IShowModuleVersionRunner
     {
         int Run(ShowModuleVersionOptions options);
     }
