@@ -2,7 +2,7 @@ namespace Zenranix.MelroDex.Convert;
 
 using System;
 using System.Collections.Generic;
-using CommandLine;
+using global::CommandLine;
 using Zenranix.Common;
 
 [Verb("convert", HelpText = "Convert Zenranix project")]

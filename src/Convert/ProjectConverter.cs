@@ -3,6 +3,7 @@ namespace Zenranix.MelroDex.Convert;
 using System;
 using System.Linq;
 using Zenranix.CommandLine.Shared;
+using Zenranix.Common.Util;
 using Zenranix.Modeler.Core;
 using Zenranix.Modeler.Internationalization;
 using Zenranix.Modeler.Utility;

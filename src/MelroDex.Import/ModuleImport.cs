@@ -2,11 +2,9 @@ using CommandLine;
 using Ionic.Zip;
 using Zenranix.Common;
 using Zenranix.Modeler.Core;
-using Zenranix.Modeler.Core.Elements;
 using Zenranix.Modeler.Packages;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Utility;
-using Zenranix.MelroDex.Versions;
 using System;
 using System.Text;
 

@@ -1,9 +1,7 @@
 using System;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.VersionControl.Api;
 using Zenranix.MelroDex.Logging;
 using Zenranix.MelroDex.Merge.Interfaces;
-using MergeLib.Model;
 
 namespace Zenranix.MelroDex.Merge
 {

@@ -1,6 +1,5 @@
 using Zenranix.CommandLine.Shared;
 using Zenranix.MelroDex.Logging;
-using Zenranix.Modeler.Modules;
 using Zenranix.MelroDex.Module.Version;
 using ModuleImportOptions = Zenranix.MelroDex.ModuleImport.ModuleImportOptions;
 

@@ -1,7 +1,7 @@
 namespace Zenranix.MelroDex.NativeDepsCollector;
 
 using System;
-using CommandLine;
+using global::CommandLine;
 using Zenranix.Common;
 
 [Verb("collect-native-deps", HelpText = "Collect native dependencies")]

@@ -1,5 +1,4 @@
 using Zenranix.CommandLine.Shared;
-using Zenranix.Modeler.JavaActions;
 
 namespace Zenranix.MelroDex.SyncJavaDependencies
 {

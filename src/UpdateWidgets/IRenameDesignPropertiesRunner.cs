@@ -1,7 +1,5 @@
 using Zenranix.CommandLine.Shared;
-using Zenranix.Modeler.Microflows;
 using Zenranix.Modeler.Projects;
-using Zenranix.Modeler.Storage.Logging;
 
 namespace Zenranix.MelroDex.UpdateWidgets
 {

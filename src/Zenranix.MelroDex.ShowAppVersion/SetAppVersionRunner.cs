@@ -1,7 +1,6 @@
 using System;
 using Zenranix.CommandLine.Shared;
 using Zenranix.CommandLine.Shared.Progress;
-using Zenranix.CommandLine.Shared.Tracing;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;

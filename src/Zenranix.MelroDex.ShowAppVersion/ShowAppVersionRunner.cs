@@ -1,6 +1,5 @@
 using System;
 using Zenranix.CommandLine.Shared;
-using Zenranix.CommandLine.Shared.Tracing;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
 using Zenranix.MelroDex.ExitCodes;

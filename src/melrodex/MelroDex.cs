@@ -361,7 +361,7 @@ namespace Zenranix.MelroDex
                                             }),
                                      (ExportSecurityOverviewOptions options) =>
                                      {
-                                         exportSecurityOverviewRunner.Run(options);
+                                         executeResult = exportSecurityOverviewRunner.Run(options);
                                      }),
                               (ShowPrivateValuesOptions _) =>
                               {

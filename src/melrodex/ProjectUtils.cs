@@ -23,7 +23,7 @@ namespace Zenranix.MelroDex
 
         public static void AddProjectDirAsAllowedPath(string mprFilePath)
         {
-            string dir = ObjectUtil.ThrowIfNull(Path.GetDirectoryName(mprFilePath));
+            string dir = ObjectUtil.ThrowIfNull(Path.GetDirectoryName(Path.GetFullPath(mprFilePath)));
             ((IHasWhitelist)fileSystem).AddAllowedPath(dir);
         }
 

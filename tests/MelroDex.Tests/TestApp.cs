@@ -19,7 +19,7 @@ public sealed class TestApp : IDisposable
     public static TestApp Create(string name = "App", params string[] createArgs)
     {
         var dir = Directory.CreateTempSubdirectory("mx-test-").FullName;
-        var result = Mx.Run(dir, new[] { "create-project", "--app-name", name, "--output-dir", dir }.Concat(createArgs).ToArray());
+        var result = Tests.Mx.Run(dir, new[] { "create-project", "--app-name", name, "--output-dir", dir }.Concat(createArgs).ToArray());
         Assert.True(result.ExitCode == 0, result.Out + result.Err);
         return new TestApp(dir, Path.Combine(dir, name + ".mpr"));
     }

@@ -2,7 +2,7 @@ using Zenranix.CommandLine.Shared;
 
 namespace Zenranix.MelroDex.Package.Module
 {
-    public interface ICreateModulePackageRunner : IRunner<CreateModulePackageOptions>
+    public partial interface ICreateModulePackageRunner : IRunner<CreateModulePackageOptions>
     {        
     }
 }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using Zenranix.CommandLine.Shared;
 using Zenranix.CommandLine.Shared.Progress;
-using Zenranix.CommandLine.Shared.Tracing;
 using Zenranix.Modeler.Core;
 using Zenranix.Modeler.MxAssist.BestPracticeBot.Interfaces;
 using Zenranix.Modeler.Utility;
@@ -66,7 +65,7 @@ namespace Zenranix.MelroDex.Check.BestPracticeBot
                 var analysisResult = bestPracticeBotController.PerformNewAnalysis(context);
                 result = BestPracticeCheckResult.From(analysisResult, codeDescriptionsHolder.CodeDescriptions, categoryFilter);
                 reporter.Report(result);
-                return result.Recommendations.Any() ? AnalysisResultCodes.ISSUES_FOUND : AnalysisResultCodes.OK;
+                return result.Recommendations.Any() ? AnalysisResultCodes.RECOMMENDATIONS_FOUND : AnalysisResultCodes.NO_RECOMMENDATIONS;
             }
             catch (Exception e)
             {

@@ -41,7 +41,7 @@ namespace Zenranix.MelroDex.ExportJson
             try
             {
                 Console.OutputEncoding = Encoding.UTF8;
-                var mprVersion = mprHandler.CheckMprVersion(options.TargetFile);
+                var mprVersion = mprHandler.GetMprMetadata(options.TargetFile).ProductVersion;
                 if (!versionProvider.IsDevelopmentVersion())
                 {
                     if (versionProvider.CheckProjectVersion(mprVersion).Failed)

@@ -23,11 +23,11 @@ internal class WidgetUpdaterTool : IWidgetUpdaterTool
     private readonly IFileSystem fileSystem;
     private readonly IMprHandler mprHandler;
     private readonly IModelerVersionProvider versionProvider;
-    private readonly IWidgetUpdater widgetUpdater;
+    private readonly Zenranix.Modeler.WebUI.Forms.Widgets.CustomWidgets.IWidgetUpdater widgetUpdater;
     private readonly IWidgetPackageManager packageManager;
     private readonly ITerminal terminal;
 
-    public WidgetUpdaterTool(IFileSystem fileSystem, IMprHandler mprHandler, IModelerVersionProvider versionProvider, IWidgetUpdater widgetUpdater, IWidgetPackageManager packageManager, ITerminal terminal)
+    public WidgetUpdaterTool(IFileSystem fileSystem, IMprHandler mprHandler, IModelerVersionProvider versionProvider, Zenranix.Modeler.WebUI.Forms.Widgets.CustomWidgets.IWidgetUpdater widgetUpdater, IWidgetPackageManager packageManager, ITerminal terminal)
     {
         this.fileSystem = fileSystem;
         this.mprHandler = mprHandler;

@@ -1,7 +1,6 @@
 using System;
 using CommandLine;
 using Zenranix.Common;
-using mx.CliUtilities.Compatibility;
 
 namespace Zenranix.MelroDex.Package;
 

@@ -12,7 +12,7 @@ internal class PackageExporter : IPackageExporter
     {
         try
         {
-            if (ProjectUtils.LoadProject(options.TargetFile) is not Project project)
+            if (ProjectUtils.LoadProject(options.TargetFile) is not Modeler.Projects.Project project)
             {
                 return PackageExporterResultCodes.WRONG_PROJECT_FILE;
             }

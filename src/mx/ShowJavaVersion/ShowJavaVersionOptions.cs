@@ -1,8 +1,6 @@
-using mx.CliUtilities.Compatibility;
 using Zenranix.CommandLine.Shared;
 using Zenranix.Common;
 using Zenranix.Modeler.Core;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Settings;
 using Zenranix.Modeler.Utility;

@@ -1,8 +1,6 @@
 using CommandLine;
 using Zenranix.CommandLine.Shared;
-using mx.CliUtilities.Compatibility;
 using Zenranix.Common;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
 

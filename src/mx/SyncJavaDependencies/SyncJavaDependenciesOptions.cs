@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using mx.CliUtilities.Compatibility;
 using CommandLine;
 using Zenranix.CommandLine.Shared;
 using Zenranix.Common;
@@ -8,7 +7,6 @@ using Zenranix.Common.Util;
 using Zenranix.Modeler.Core;
 using Zenranix.Modeler.Core.Jdm;
 using Zenranix.Modeler.Deployment.Jdm;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Utility;
 

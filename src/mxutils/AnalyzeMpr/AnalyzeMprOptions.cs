@@ -1,6 +1,5 @@
 using CommandLine;
 using Zenranix.Common;
-using Zenranix.Modeler.Logging;
 using Zenranix.MelroDex.Logging;
 
 namespace Zenranix.MelroDex.AnalyzeMpr

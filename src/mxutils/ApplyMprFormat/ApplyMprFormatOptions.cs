@@ -1,6 +1,5 @@
 using CommandLine;
 using Zenranix.Common;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Packages;
 using Zenranix.Modeler.Storage;
 using Zenranix.MelroDex.Logging;

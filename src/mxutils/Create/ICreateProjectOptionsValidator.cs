@@ -1,5 +1,4 @@
 using CommandLine;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Packages.Metadata;
 using Zenranix.Modeler.Utility;
 using Zenranix.MelroDex.Create;

@@ -1,13 +1,10 @@
 using Zenranix.CommandLine.Shared;
 using Zenranix.Modeler.Core;
 using Zenranix.MelroDex.Logging;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Packages.Metadata;
 using Zenranix.Common;
-using Zenranix.Modeler.ProjectHandling.NewProject;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.VersionControl.Api;
-using Zenranix.Modeler.VersionControl.Api.Models;
 using Zenranix.Modeler.Utility;
 
 namespace Zenranix.MelroDex.Create

@@ -3,7 +3,6 @@ using Zenranix.CommandLine.Shared;
 using Zenranix.MelroDex.Logging;
 using Zenranix.MelroDex.Create;
 using Zenranix.Modeler.Core;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
 using Zenranix.Modeler.VersionControl.Api;

@@ -1,4 +1,3 @@
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Utility.Progress;
 
 namespace Zenranix.MelroDex.Package

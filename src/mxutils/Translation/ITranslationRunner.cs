@@ -1,8 +1,6 @@
 using Zenranix.CommandLine.Shared;
 using Zenranix.MelroDex.Logging;
 using Zenranix.Modeler.Core;
-using Zenranix.Modeler.Logging;
-using Zenranix.MelroDex.MprExtensions;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
 

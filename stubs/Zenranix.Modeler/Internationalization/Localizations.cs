@@ -13,6 +13,8 @@ namespace Zenranix.Modeler.Internationalization
 
         public string OriginalValue { get; }
 
+        public string LocalizedValue => ToString();
+
         public LocalizableString Concat(params object[] parts) =>
             new LocalizableString(OriginalValue + string.Concat(parts.Select(p => p?.ToString())));
 

@@ -132,7 +132,7 @@ namespace Zenranix.Modeler.Storage
         /// <summary>The objects nested directly in this one.</summary>
         public IEnumerable<StorageObject> GetChildObjects() =>
             Data.Properties()
-                .SelectMany(p => p.Value is JArray array ? array.Children() : new[] { p.Value })
+                .SelectMany<JProperty, JToken>(p => p.Value is JArray array ? array.Children() : new[] { p.Value })
                 .OfType<JObject>()
                 .Where(o => o["$Type"] != null)
                 .Select(For);

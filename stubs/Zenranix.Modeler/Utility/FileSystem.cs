@@ -30,9 +30,10 @@ namespace Zenranix.Modeler.Utility
     {
         private readonly List<string> allowedPaths = new List<string>();
 
-        public void AddAllowedPath(string path) => allowedPaths.Add(Path.GetFullPath(path));
+        // "" (the folder of a bare file name, e.g. Path.GetDirectoryName("App.mpr")) is the current folder.
+        public void AddAllowedPath(string path) => allowedPaths.Add(Path.GetFullPath(path == "" ? "." : path));
 
-        public void RemoveAllowedPath(string path) => allowedPaths.Remove(Path.GetFullPath(path));
+        public void RemoveAllowedPath(string path) => allowedPaths.Remove(Path.GetFullPath(path == "" ? "." : path));
 
         public void WithAllowedPath(string path, Action action) => WithAllowedPath(path, () => { action(); return 0; });
 
@@ -63,9 +64,13 @@ namespace Zenranix.Modeler.Utility
         public Stream OpenNewFileForWriting(string path) => File.Create(Allowed(path));
 
         public void WriteAllText(string path, string contents, System.Text.Encoding encoding = null) =>
-            File.WriteAllText(Allowed(path), contents, encoding ?? System.Text.Encoding.UTF8);
+            File.WriteAllText(Allowed(path), contents, encoding ?? new System.Text.UTF8Encoding(false));
 
-        public void CopyFile(string source, string destination) => File.Copy(source, Allowed(destination), true);
+        public void CopyFile(string source, string destination)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Allowed(destination))!);
+            File.Copy(source, Allowed(destination), true);
+        }
 
         public void CreateDirectory(string path) => Directory.CreateDirectory(Allowed(path));
 
@@ -89,13 +94,5 @@ namespace Zenranix.Modeler.Utility
     {
         public static T ThrowIfNull<T>(T value) where T : class =>
             value ?? throw new ArgumentNullException(nameof(value));
-    }
-
-    public static class SemVerUtil
-    {
-        private static readonly System.Text.RegularExpressions.Regex SemVer =
-            new System.Text.RegularExpressions.Regex(@"^(0|[1-9]\d*)\.(0|[1-9]\d*)\.(0|[1-9]\d*)(-[0-9A-Za-z-]+(\.[0-9A-Za-z-]+)*)?(\+[0-9A-Za-z-]+(\.[0-9A-Za-z-]+)*)?$");
-
-        public static bool IsSemVerFormat(string version) => version != null && SemVer.IsMatch(version);
     }
 }

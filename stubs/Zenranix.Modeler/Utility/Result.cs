@@ -48,6 +48,7 @@ namespace Zenranix.Modeler.Utility
         }
 
         public bool IsError { get; }
+        public bool IsOk => !IsError;
         public T OkValue { get; }
         public TError ErrorValue { get; }
 

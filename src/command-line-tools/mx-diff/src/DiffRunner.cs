@@ -65,7 +65,7 @@ namespace Zenranix.MelroDex.Diff
                         return 4;
                     }
 
-                    directoryConverter.Convert(Path.GetDirectoryName(options.FilePathMine), convertMpk: true);
+                    directoryConverter.Convert(Path.GetDirectoryName(options.FilePathMine), checkForErrors: true);
                 }
 
                 if (basePrj.ConversionNeeded())
@@ -76,7 +76,7 @@ namespace Zenranix.MelroDex.Diff
                         return 4;
                     }
 
-                    directoryConverter.Convert(Path.GetDirectoryName(options.FilePathBase), convertMpk: true);
+                    directoryConverter.Convert(Path.GetDirectoryName(options.FilePathBase), checkForErrors: true);
                 }
 
                 ConsoleProgressInfo progressInfo = new (_terminal);

@@ -1,5 +1,6 @@
 using System.IO;
 using Zenranix.Common;
+using Zenranix.Modeler.Core;
 using Zenranix.Modeler.Dependencies;
 using Zenranix.Modeler.Internationalization;
 using Zenranix.Modeler.Main.FileSystems;

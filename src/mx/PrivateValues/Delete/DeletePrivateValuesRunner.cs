@@ -48,6 +48,7 @@ internal class DeletePrivateValuesRunner : IDeletePrivateValuesRunner
             if (parsedItem == null)
             {
                 terminal.WriteLine("Error: item should be path, version and key separated by whitespace", StdStream.Error);
+                terminal.WriteLine(options.GetUsage(), StdStream.Out);
                 return 2;
             }
             values = values.Where(value => value == parsedItem);

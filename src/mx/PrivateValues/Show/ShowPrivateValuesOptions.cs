@@ -1,5 +1,4 @@
 using System.Linq;
-using mx.CliUtilities.Compatibility;
 using CommandLine;
 using Zenranix.CommandLine.Shared;
 using Zenranix.Common;

@@ -1,4 +1,3 @@
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Utility.Progress;
 using Zenranix.Modeler.VersionControl.Api;
 
@@ -6,6 +5,6 @@ namespace Zenranix.MelroDex.Merge.Interfaces
 {
     public interface IMprsMerger
     {
-        MergeCode Execute(MergeSpecificFilePaths mprFilePaths, (IProgressInfo Progress, bool isHeadless) progress);
+        MergeCode Execute(MergeSpecificFilePaths mprFilePaths, (IProgressInfo progressInfo, bool verbose) progress);
     }
 }

@@ -1,4 +1,3 @@
-using Zenranix.Modeler.Core.VersionControl;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
 using Zenranix.MelroDex.Logging;

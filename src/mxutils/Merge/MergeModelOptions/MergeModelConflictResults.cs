@@ -1,4 +1,3 @@
-using MergeLib.Interfaces;
 
 namespace Zenranix.MelroDex.Merge.Steps
 {

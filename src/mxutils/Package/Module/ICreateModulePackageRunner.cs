@@ -1,10 +1,9 @@
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Packages;
 using Zenranix.Modeler.Projects;
 
 namespace Zenranix.MelroDex.Package.Module
 {
-    public interface ICreateModulePackageRunner
+    public partial interface ICreateModulePackageRunner
     {
         int Run(CreateModulePackageOptions options);
     }

@@ -1,8 +1,6 @@
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Packages;
 using Zenranix.Modeler.ProjectHandling;
 using Zenranix.Modeler.Storage;
-using Zenranix.Modeler.VersionControl.Api.Models;
 using Zenranix.Modeler.VersionControl.Api;
 
 namespace Zenranix.MelroDex.Package.Solution

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Zenranix.CommandLine.Shared;
 using Zenranix.Modeler.Internationalization;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Utility;
 using Zenranix.Modeler.Utility.Progress;
 using Zenranix.MelroDex.Merge.Interfaces;

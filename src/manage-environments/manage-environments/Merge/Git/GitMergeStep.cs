@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Zenranix.Common;
 using Zenranix.Modeler.Internationalization;
-using Zenranix.Modeler.Logging;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Storage.Mpr;
 using Zenranix.Modeler.Utility;

@@ -1,5 +1,4 @@
 using Zenranix.MelroDex.Merge.Interfaces;
-using Zenranix.MelroDex.Merge.Interfaces.Progress;
 using Zenranix.MelroDex.Merge.Interfaces.Steps;
 using Zenranix.Modeler.Utility;
 using Zenranix.Modeler.Utility.Progress;
