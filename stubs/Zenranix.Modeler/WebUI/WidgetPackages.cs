@@ -51,7 +51,7 @@ namespace Zenranix.Modeler.WebUI.WidgetPackages
                         var name = (string)dependency.Attribute("name");
                         var version = (string)dependency.Attribute("version");
                         if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(version))
-                            package.DependencyError ??= $"Widget package '{package.FileName}': a native dependency of widget '{widget.Attribute("id")}' lacks a name or version.";
+                            package.DependencyError ??= $"Widget package '{package.FileName}': a native dependency of widget '{(string)widget.Attribute("id")}' lacks a name or version.";
                         else
                             package.NativeDependencies.Add(new NativeDependency(name, version));
                     }
