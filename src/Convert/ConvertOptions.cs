@@ -18,7 +18,7 @@ public class ConvertOptions : MxOptions
 
     [UsedImplicitly]
     [Value(0, MetaName = "INPUT", HelpText = "Input project(s) or directory",
-        Required = true, Hidden = true)]
+        Hidden = true)]
     public IEnumerable<string> Input { get; set; }
 
     protected override string UsageArguments => "INPUT... OUTPUT";

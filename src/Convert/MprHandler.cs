@@ -83,10 +83,18 @@ internal class MprHandler : IMprHandler
     {
         ProjectUtils.AddProjectDirAsAllowedPath(mprFilePath);
 
-        var project = this.databaseManager.Do(mprFilePath, db =>
+        Project project;
+        try
         {
-            return db.Load<Project>();
-        });
+            project = this.databaseManager.Do(mprFilePath, db =>
+            {
+                return db.Load<Project>();
+            });
+        }
+        catch (Exception e) when (e is IOException or InvalidDataException or Microsoft.Data.Sqlite.SqliteException)
+        {
+            return Result.Failure<IProject>(e);
+        }
 
         if (project.ConversionNeeded() && !acceptConversion)
         {

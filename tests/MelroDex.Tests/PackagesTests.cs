@@ -190,6 +190,7 @@ public class PackagesTests
 
     [Theory]
     [InlineData("No input or output specified.", "convert", "only.mpk")]
+    [InlineData("No app directory specified for in-place conversion.", "convert", "-p")]
     [InlineData("only a single app directory", "convert", "-p", "a", "b")]
     public void ConvertOptionErrorsPrintUsage(string message, params string[] args)
     {

@@ -171,7 +171,7 @@ public class WidgetsTests
         using var workbook = new XSSFWorkbook(Path.Combine(app.Dir, "out.xlsx"));
         Assert.Equal(new[] { "EntityAccess", "DocumentAccess", "ModuleRoles" }, Enumerable.Range(0, workbook.NumberOfSheets).Select(workbook.GetSheetName));
         var row = workbook.GetSheet("EntityAccess").GetRow(1);
-        Assert.Equal("Order MyFirstModule.User True False Number Number", string.Join(" ", Enumerable.Range(1, 6).Select(i => row.GetCell(i).ToString())));
+        Assert.Equal("Order MyFirstModule.User TRUE FALSE Number Number", string.Join(" ", Enumerable.Range(1, 6).Select(i => row.GetCell(i).ToString())));
         Assert.Equal("Clerk", workbook.GetSheet("ModuleRoles").GetRow(1).GetCell(2).StringCellValue);
     }
 

@@ -21,7 +21,7 @@ namespace Zenranix.Modeler.Packages
     {
         /// <summary>Packages the project (without the units of the given modules) and the manifest's files under baseDir.</summary>
         void Export(string baseDir, IProject project, string packageFilePath, PackageManifest manifest,
-            IEnumerable<Guid> encryptedModuleIds = null, IEnumerable<object> packageHooks = null, IProgressInfo progressInfo = null);
+            IEnumerable<Guid> encryptedModuleIds = null, IEnumerable<Export.IExportPackageHook> packageHooks = null, IProgressInfo progressInfo = null);
 
         /// <summary>Writes a package whose project file holds exactly the given units.</summary>
         void WritePackage(string packageFilePath, PackageManifest manifest, string baseDir, Storage.Metadata metadata,
@@ -39,7 +39,7 @@ namespace Zenranix.Modeler.Packages
         }
 
         public void Export(string baseDir, IProject project, string packageFilePath, PackageManifest manifest,
-            IEnumerable<Guid> encryptedModuleIds = null, IEnumerable<object> packageHooks = null, IProgressInfo progressInfo = null)
+            IEnumerable<Guid> encryptedModuleIds = null, IEnumerable<Export.IExportPackageHook> packageHooks = null, IProgressInfo progressInfo = null)
         {
             var p = (Project)project;
             var left = new HashSet<Guid>();
