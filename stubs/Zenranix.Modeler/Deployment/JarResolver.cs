@@ -76,7 +76,7 @@ namespace Zenranix.Modeler.Deployment.Jdm
                 var jar = Path.Combine(repository, Path.Combine(parts[0].Split('.')), parts[1], parts[2], $"{parts[1]}-{parts[2]}.jar");
                 if (!File.Exists(jar))
                 {
-                    return new FileNotFoundException($"Could not resolve the dependency {coordinate}: {jar} is not in the local Maven repository.");
+                    return new DependencySynchronizationException($"Could not resolve the dependency {coordinate}: {jar} is not in the local Maven repository.");
                 }
                 jars.Add(jar);
             }
