@@ -2,6 +2,6 @@ namespace Zenranix.MelroDex.Module.Version
 {
     public partial interface ISetModuleVersionRunner
     {
-        int Run(SetModuleVersionOptions options);
+        new int Run(SetModuleVersionOptions options);
     }
 }

@@ -6,6 +6,6 @@ namespace Zenranix.MelroDex.Module.Version
 {
     public partial interface IShowModuleVersionRunner
     {
-        int Run(ShowModuleVersionOptions options);
+        new int Run(ShowModuleVersionOptions options);
     }
 }

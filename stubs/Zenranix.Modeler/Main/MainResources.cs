@@ -18,10 +18,10 @@ namespace Zenranix.Modeler.Main
             get
             {
                 var path = Path.Combine(Path.GetTempPath(), "mx-template-" + Path.GetRandomFileName() + ".mpk");
-                var fileSystem = new FileSystem();
+                var fileSystem = DIContainer.ServiceLocator.ObsoleteResolve<IFileSystem>();
                 try
                 {
-                    fileSystem.WithAllowedPath(path, () => new Packager(fileSystem).WritePackage(path, PackageManifest.ForProject(TemplateName), Path.GetTempPath(),
+                    fileSystem.WithAllowedPath(path, () => DIContainer.ServiceLocator.ObsoleteResolve<IPackager>().WritePackage(path, PackageManifest.ForProject(TemplateName), Path.GetTempPath(),
                         new Metadata { ProductVersion = ModelerVersion.Current.ToString(), FormatVersion = DatabaseFormat.V1 }, BlankUnits()));
                     return File.ReadAllBytes(path);
                 }

@@ -175,7 +175,7 @@ namespace Zenranix.Modeler.Projects
         /// <summary>Converts the project to the current modeler version; the version is written when the project is saved.</summary>
         public bool ConvertProject(string filePath, ConversionMode mode)
         {
-            if (new ModelerVersionProvider().CheckProjectVersion(ProductVersion).Failed)
+            if (!Version.TryParse(ProductVersion, out var version) || version < ModelerVersion.OldestSupported || version > ModelerVersion.Current)
             {
                 return false;
             }

@@ -5,6 +5,6 @@ namespace Zenranix.MelroDex.Package.Module
 {
     public partial interface ICreateModulePackageRunner
     {
-        int Run(CreateModulePackageOptions options);
+        new int Run(CreateModulePackageOptions options);
     }
 }
