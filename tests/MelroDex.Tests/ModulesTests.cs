@@ -41,22 +41,8 @@ public class ModulesTests
         app.Save(settings);
     }
 
-    /// <summary>Runs mx with the local Maven repository set to the folder.</summary>
-    private static (int ExitCode, string Out, string Err) MxWithRepo(TestApp app, string repo, params string[] args)
-    {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            WorkingDirectory = app.Dir, RedirectStandardOutput = true, RedirectStandardError = true,
-            Environment = { ["ZENRANIX_MAVEN_REPO"] = repo }
-        };
-        foreach (var arg in args.Prepend(Path.Combine(AppContext.BaseDirectory, "mx.dll")))
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var err = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return (process.ExitCode, output, err.Result);
-    }
+    private static (int ExitCode, string Out, string Err) MxWithRepo(TestApp app, string repo, params string[] args) =>
+        Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, args);
 
     private static string[] Entries(string zip)
     {

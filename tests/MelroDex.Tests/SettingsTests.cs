@@ -32,22 +32,8 @@ public class SettingsTests
             new JObject { ["Version"] = "3.1.0", ["ExportLevel"] = "Package", ["JarDependencies"] = new JArray(jars) });
     }
 
-    /// <summary>Runs mx with one environment variable set.</summary>
-    private static (int ExitCode, string Out, string Err) Run(string dir, string variable, string value, params string[] args)
-    {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true,
-            Environment = { [variable] = value }
-        };
-        foreach (var arg in args.Prepend(Path.Combine(AppContext.BaseDirectory, "mx.dll")))
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var err = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return (process.ExitCode, output, err.Result);
-    }
+    private static (int ExitCode, string Out, string Err) Run(string dir, string variable, string value, params string[] args) =>
+        Mx.RunWith(dir, variable, value, args);
 
     [Fact]
     public void SetAppVersionChangesOnlyTheSettings()
