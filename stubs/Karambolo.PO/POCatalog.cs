@@ -43,9 +43,6 @@ public class POSingularEntry
 {
     public POSingularEntry(POKey key)
     {
-        if (key.Id == null)
-            throw new ArgumentException("The key has no msgid.", nameof(key));
-
         Key = key;
     }
 

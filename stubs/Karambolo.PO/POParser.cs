@@ -24,17 +24,17 @@ public class POParserSettings
 /// <summary>A problem in the PO file that made it unreadable, at a line (1-based).</summary>
 public class PODiagnostic
 {
+    private readonly string message;
+
     public PODiagnostic(int line, string message)
     {
         Line = line;
-        Message = message;
+        this.message = message;
     }
 
     public int Line { get; }
 
-    public string Message { get; }
-
-    public override string ToString() => $"Line {Line}: {Message}";
+    public override string ToString() => $"Line {Line}: {message}";
 }
 
 public class POParseResult

@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -6,10 +5,8 @@ namespace Zenranix.MelroDex.Tests;
 
 public class CheckTests
 {
-    private static Guid ModuleId(TestApp app) => TestApp.Id(app.Unit("Projects$Module", "MyFirstModule"));
-
     private static JObject AddDocument(TestApp app, string type, string name, params string[] roles) =>
-        app.Add(type, ModuleId(app), "Documents", new JObject { ["Name"] = name, ["AllowedModuleRoles"] = new JArray(roles) });
+        app.AddDocument(type, name, new JObject { ["AllowedModuleRoles"] = new JArray(roles) });
 
     [Fact]
     public void NewAppHasNoIssues()
@@ -29,16 +26,10 @@ public class CheckTests
         AddDocument(app, "Microflows$Microflow", "ACT_Save", "MyFirstModule.User");
         AddDocument(app, "Microflows$Microflow", "ACT_Save", "MyFirstModule.User");
         var page = AddDocument(app, "Pages$Page", "Home");
-        page["Widgets"] = new JArray(new JObject
-        {
-            ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "CustomWidgets$CustomWidget", ["Name"] = "slider1", ["WidgetId"] = "com.example.Slider",
-            ["Properties"] = new JArray(new JObject { ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "CustomWidgets$WidgetProperty", ["Key"] = "min", ["Value"] = "0" })
-        });
+        page["Widgets"] = new JArray(TestApp.Widget("slider1", "com.example.Slider", "min"));
         app.Save(page);
-        WriteWidgetPackage(app, "min", "max");
-        var settings = app.Unit("Settings$ProjectSettings");
-        settings["Parts"]!.First(p => (string)p["$Type"] == "Settings$RuntimeSettings")["JavaVersion"] = "Java11";
-        app.Save(settings);
+        app.WidgetPackage("Slider", new[] { "min", "max" });
+        app.EditSettings("Settings$RuntimeSettings", r => r["JavaVersion"] = "Java11");
 
         Assert.Equal(1, app.Mx("check", "App.mpr").ExitCode);
         Assert.Equal(3, app.Mx("check", "App.mpr", "-w").ExitCode);
@@ -98,11 +89,10 @@ public class CheckTests
         using var app = TestApp.Create();
         AddDocument(app, "Microflows$Microflow", "Process", "MyFirstModule.User");
         var domainModel = app.Unit("DomainModels$DomainModel");
-        domainModel["Entities"] = new JArray(new JObject
+        domainModel["Entities"] = new JArray(TestApp.Obj("DomainModels$Entity", new JObject
         {
-            ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "DomainModels$Entity", ["Name"] = "Order",
-            ["Attributes"] = new JArray(new JObject { ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "DomainModels$Attribute", ["Name"] = "Total", ["Value"] = "Calculated" })
-        });
+            ["Name"] = "Order", ["Attributes"] = new JArray(TestApp.Obj("DomainModels$Attribute", new JObject { ["Name"] = "Total", ["Value"] = "Calculated" }))
+        }));
         app.Save(domainModel);
 
         var performance = app.Mx("check", "App.mpr", "-p");
@@ -125,19 +115,5 @@ public class CheckTests
 
         Assert.NotEqual(0, exitCode);
         Assert.Contains("The options --performance and --best-practice are mutually exclusive.", error);
-    }
-
-    private static void WriteWidgetPackage(TestApp app, params string[] keys)
-    {
-        Directory.CreateDirectory(Path.Combine(app.Dir, "widgets"));
-        using var zip = ZipFile.Open(Path.Combine(app.Dir, "widgets", "Slider.mpk"), ZipArchiveMode.Create);
-        void Write(string path, string text)
-        {
-            using var writer = new StreamWriter(zip.CreateEntry(path).Open());
-            writer.Write(text);
-        }
-        Write("package.xml", "<package><clientModule name=\"Slider\" version=\"1.0.0\"><widgetFiles><widgetFile path=\"Slider.xml\"/></widgetFiles></clientModule></package>");
-        Write("Slider.xml", "<widget id=\"com.example.Slider\"><properties>"
-            + string.Concat(keys.Select(k => $"<property key=\"{k}\" type=\"integer\" defaultValue=\"0\"/>")) + "</properties></widget>");
     }
 }

@@ -11,65 +11,41 @@ public class DiffMergeTests
     private static TestApp App()
     {
         var app = TestApp.Create();
-        var module = TestApp.Id(app.Unit("Projects$Module", "MyFirstModule"));
-        Add(app.Mpr, "Projects$Folder", module, "Folders", "Sales");
-        Add(app.Mpr, "Microflows$Microflow", module, "Documents", "ACT_Gone");
-        Add(app.Mpr, "Microflows$Microflow", module, "Documents", "ACT_Moved");
+        app.Add("Projects$Folder", TestApp.Id(app.Unit("Projects$Module", "MyFirstModule")), "Folders", new JObject { ["Name"] = "Sales" });
+        app.AddDocument("Microflows$Microflow", "ACT_Gone");
+        app.AddDocument("Microflows$Microflow", "ACT_Moved");
         var domainModel = app.Unit("DomainModels$DomainModel");
-        domainModel["Entities"] = new JArray(Obj("DomainModels$Entity", "Customer", new JProperty("Attributes", new JArray(Obj("DomainModels$Attribute", "Nick")))));
+        domainModel["Entities"] = new JArray(TestApp.Obj("DomainModels$Entity", new JObject
+        {
+            ["Name"] = "Customer", ["Attributes"] = new JArray(TestApp.Obj("DomainModels$Attribute", new JObject { ["Name"] = "Nick" }))
+        }));
         app.Save(domainModel);
         return app;
     }
 
-    private static JObject Obj(string type, string name, params JProperty[] more) =>
-        new JObject(more.Prepend(new JProperty("Name", name)).Prepend(new JProperty("$Type", type)).Prepend(new JProperty("$ID", Guid.NewGuid().ToString())));
-
-    private static Guid Add(string mpr, string type, Guid container, string containment, string name)
+    private static void RenameEntity(TestApp app, string name)
     {
-        var contents = Obj(type, name);
-        MprFile.SaveUnits(mpr, new[] { new UnitRecord { UnitID = TestApp.Id(contents), ContainerID = container, ContainmentName = containment, Contents = contents } });
-        return TestApp.Id(contents);
-    }
-
-    private static UnitRecord Unit(string mpr, string type, string name = null) =>
-        MprFile.ReadUnits(mpr).Single(u => (string)u.Contents["$Type"] == type && (name == null || (string)u.Contents["Name"] == name));
-
-    /// <summary>Copies the app (without other copies) into the subfolder.</summary>
-    private static string Copy(TestApp app, string name)
-    {
-        foreach (var file in Directory.GetFiles(app.Dir, "*", SearchOption.AllDirectories))
-        {
-            var relative = Path.GetRelativePath(app.Dir, file);
-            if (relative.Split(Path.DirectorySeparatorChar)[0] is "mine" or "theirs" or ".git")
-                continue;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(app.Dir, name, relative))!);
-            File.Copy(file, Path.Combine(app.Dir, name, relative));
-        }
-        return Path.Combine(app.Dir, name, Path.GetFileName(app.Mpr));
-    }
-
-    private static void RenameEntity(string mpr, string name)
-    {
-        var unit = Unit(mpr, "DomainModels$DomainModel");
-        unit.Contents["Entities"]![0]!["Name"] = name;
-        MprFile.SaveUnits(mpr, new[] { unit });
+        var domainModel = app.Unit("DomainModels$DomainModel");
+        domainModel["Entities"]![0]!["Name"] = name;
+        app.Save(domainModel);
     }
 
     [Fact]
     public void DiffListsAddedDeletedMovedAndChangedUnits()
     {
         using var app = App();
-        var mine = Copy(app, "mine");
-        var module = Unit(mine, "Projects$Module").UnitID;
-        Add(mine, "Microflows$Microflow", module, "Documents", "ACT_New");
-        MprFile.DeleteUnits(mine, new[] { Unit(mine, "Microflows$Microflow", "ACT_Gone").UnitID });
-        var moved = Unit(mine, "Microflows$Microflow", "ACT_Moved");
-        moved.ContainerID = Unit(mine, "Projects$Folder").UnitID;
-        var domainModel = Unit(mine, "DomainModels$DomainModel");
-        domainModel.Contents["Entities"]![0]!["Attributes"]![0]!["Name"] = "Nickname";
-        MprFile.SaveUnits(mine, new[] { moved, domainModel });
+        using var mine = app.Copy();
+        var module = TestApp.Id(mine.Unit("Projects$Module"));
+        mine.AddDocument("Microflows$Microflow", "ACT_New");
+        MprFile.DeleteUnits(mine.Mpr, new[] { TestApp.Id(mine.Unit("Microflows$Microflow", "ACT_Gone")) });
+        var moved = mine.Record("Microflows$Microflow", "ACT_Moved");
+        moved.ContainerID = TestApp.Id(mine.Unit("Projects$Folder"));
+        MprFile.SaveUnits(mine.Mpr, new[] { moved });
+        var domainModel = mine.Unit("DomainModels$DomainModel");
+        domainModel["Entities"]![0]!["Attributes"]![0]!["Name"] = "Nickname";
+        mine.Save(domainModel);
 
-        var result = app.Mx("diff", app.Mpr, mine, "diff.json");
+        var result = app.Mx("diff", app.Mpr, mine.Mpr, "diff.json");
 
         Assert.True(result.ExitCode == 0, result.Out + result.Err);
         var diffs = JObject.Parse(File.ReadAllText(Path.Combine(app.Dir, "diff.json")))["unitDifferences"]!;
@@ -84,71 +60,72 @@ public class DiffMergeTests
     public void DiffConvertsAnOlderAppOnlyWithLooseVersionCheck()
     {
         using var app = App();
-        var mine = Copy(app, "mine");
-        MprFile.SetProductVersion(mine, "9.24.0");
+        using var mine = app.Copy();
+        MprFile.SetProductVersion(mine.Mpr, "9.24.0");
 
-        var refused = app.Mx("diff", app.Mpr, mine);
-        var diffed = app.Mx("diff", app.Mpr, mine, "-l");
+        var refused = app.Mx("diff", app.Mpr, mine.Mpr);
+        var diffed = app.Mx("diff", app.Mpr, mine.Mpr, "-l");
 
         Assert.True(refused.ExitCode == 4 && refused.Out.Contains("needs conversion"), refused.Out + refused.Err);
         Assert.True(diffed.ExitCode == 0, diffed.Out + diffed.Err);
-        Assert.Equal(MprFile.ReadMetadata(app.Mpr).ProductVersion, MprFile.ReadMetadata(mine).ProductVersion);
+        Assert.Equal(MprFile.ReadMetadata(app.Mpr).ProductVersion, MprFile.ReadMetadata(mine.Mpr).ProductVersion);
     }
 
     [Fact]
     public void MergeTakesChangesFromBothSides()
     {
         using var app = App();
-        var (mine, theirs) = (Copy(app, "mine"), Copy(app, "theirs"));
+        using var mine = app.Copy();
+        using var theirs = app.Copy();
         RenameEntity(mine, "Client");
-        Add(theirs, "Microflows$Microflow", Unit(theirs, "Projects$Module").UnitID, "Documents", "ACT_Theirs");
-        MprFile.SetProductVersion(theirs, "8.0.0");
+        theirs.AddDocument("Microflows$Microflow", "ACT_Theirs");
+        MprFile.SetProductVersion(theirs.Mpr, "8.0.0");
 
-        var refused = app.Mx("merge", app.Mpr, mine, theirs);
-        MprFile.SetProductVersion(theirs, MprFile.ReadMetadata(app.Mpr).ProductVersion);
-        var result = app.Mx("merge", app.Mpr, mine, theirs);
+        var refused = app.Mx("merge", app.Mpr, mine.Mpr, theirs.Mpr);
+        MprFile.SetProductVersion(theirs.Mpr, MprFile.ReadMetadata(app.Mpr).ProductVersion);
+        var result = app.Mx("merge", app.Mpr, mine.Mpr, theirs.Mpr);
 
         Assert.True(refused.ExitCode == 4 && refused.Out.Contains("8.0.0"), refused.Out + refused.Err);
         Assert.True(result.ExitCode == 0, result.Out + result.Err);
-        Assert.Equal("Client", (string)Unit(mine, "DomainModels$DomainModel").Contents["Entities"]![0]!["Name"]);
-        Unit(mine, "Microflows$Microflow", "ACT_Theirs");
+        Assert.Equal("Client", (string)mine.Unit("DomainModels$DomainModel")["Entities"]![0]!["Name"]);
+        mine.Unit("Microflows$Microflow", "ACT_Theirs");
     }
 
     [Fact]
     public void MergeKeepsMineAndReportsConflicts()
     {
         using var app = App();
-        var (mine, theirs) = (Copy(app, "mine"), Copy(app, "theirs"));
+        using var mine = app.Copy();
+        using var theirs = app.Copy();
         RenameEntity(mine, "Client");
         RenameEntity(theirs, "Buyer");
 
-        var result = app.Mx("merge", app.Mpr, mine, theirs, "-v");
+        var result = app.Mx("merge", app.Mpr, mine.Mpr, theirs.Mpr, "-v");
 
         Assert.True(result.ExitCode == 2 && result.Out.Contains("ManualResolutionRequired"), result.Out + result.Err);
-        var domainModel = Unit(mine, "DomainModels$DomainModel");
+        var domainModel = mine.Record("DomainModels$DomainModel");
         Assert.Equal("Client", (string)domainModel.Contents["Entities"]![0]!["Name"]);
         Assert.Equal(domainModel.Contents["Entities"]![0]!["$ID"] + ".Name", domainModel.ContentsConflicts.Single());
-        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(mine)!, ".mergemarker")));
+        Assert.True(File.Exists(Path.Combine(mine.Dir, ".mergemarker")));
     }
 
     [Fact]
     public void GitMergeDriverMergesAppsOnTwoBranches()
     {
         using var app = App();
-        var mx = $"\"{Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet"}\" \"{Path.Combine(AppContext.BaseDirectory, "mx.dll")}\"";
         File.WriteAllText(Path.Combine(app.Dir, ".gitattributes"), "*.mpr merge=mx\n");
         Git(app, "init", "-q", "-b", "main");
         Git(app, "add", "-A");
         Git(app, "commit", "-q", "-m", "base");
         Git(app, "checkout", "-q", "-b", "theirs");
-        Add(app.Mpr, "Microflows$Microflow", TestApp.Id(app.Unit("Projects$Module")), "Documents", "ACT_Theirs");
+        app.AddDocument("Microflows$Microflow", "ACT_Theirs");
         Git(app, "add", "-A");
         Git(app, "commit", "-q", "-m", "theirs");
         Git(app, "checkout", "-q", "main");
-        RenameEntity(app.Mpr, "Client");
+        RenameEntity(app, "Client");
         Git(app, "commit", "-q", "-am", "mine");
         // git before 2.44 has no %S %X %Y (the commit labels) for merge drivers: the commits are given as git would.
-        Git(app, "config", "merge.mx.driver", $"{mx} git-merge %O %A %B {Git(app, "merge-base", "main", "theirs").Trim()} HEAD theirs");
+        Git(app, "config", "merge.mx.driver", $"{Mx.Command} git-merge %O %A %B {Git(app, "merge-base", "main", "theirs").Trim()} HEAD theirs");
 
         Git(app, "merge", "-q", "-m", "merge", "theirs");
 
@@ -160,14 +137,8 @@ public class DiffMergeTests
 
     private static string Git(TestApp app, params string[] args)
     {
-        var start = new ProcessStartInfo("git") { WorkingDirectory = app.Dir, RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { "-c", "user.name=t", "-c", "user.email=t@t" }.Concat(args))
-            start.ArgumentList.Add(arg);
-        using var process = Process.Start(start)!;
-        var err = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        Assert.True(process.ExitCode == 0, $"git {string.Join(" ", args)}: {output}{err.Result}");
+        var (exitCode, output, error) = Mx.Start(new ProcessStartInfo("git") { WorkingDirectory = app.Dir }, new[] { "-c", "user.name=t", "-c", "user.email=t@t" }.Concat(args));
+        Assert.True(exitCode == 0, $"git {string.Join(" ", args)}: {output}{error}");
         return output;
     }
 }

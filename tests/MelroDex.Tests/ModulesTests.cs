@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,31 +17,17 @@ public class ModulesTests
         settings["ExportLevel"] = level;
         settings["Version"] = "1.2.3";
         app.Save(settings);
-        app.Add("JavaActions$JavaAction", TestApp.Id(module), "Documents", new JObject { ["Name"] = "JA_Pay" });
-        Write(app, "javasource/Shop/actions/JA_Pay.java", "class JA_Pay {}");
+        app.AddDocument("JavaActions$JavaAction", "JA_Pay", module: "Shop");
+        app.Write("javasource/Shop/actions/JA_Pay.java");
         return app;
-    }
-
-    private static void Write(TestApp app, string path, string text = "x")
-    {
-        var full = Path.Combine(app.Dir, path);
-        Directory.CreateDirectory(Path.GetDirectoryName(full)!);
-        File.WriteAllText(full, text);
     }
 
     private static void Depend(TestApp app, string group, string artifact, string version)
     {
         var settings = app.Unit("Projects$ModuleSettings");
-        settings["JarDependencies"] = new JArray(new JObject
-        {
-            ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Projects$JarDependency",
-            ["GroupId"] = group, ["ArtifactId"] = artifact, ["Version"] = version
-        });
+        settings["JarDependencies"] = new JArray(TestApp.Obj("Projects$JarDependency", new JObject { ["GroupId"] = group, ["ArtifactId"] = artifact, ["Version"] = version }));
         app.Save(settings);
     }
-
-    private static (int ExitCode, string Out, string Err) MxWithRepo(TestApp app, string repo, params string[] args) =>
-        Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, args);
 
     private static string[] Entries(string zip)
     {
@@ -61,15 +46,13 @@ public class ModulesTests
     public void CreateModulePackage_CarriesModuleFilesMarkedUserlibsAndManagedJars()
     {
         using var app = App();
-        Write(app, "userlib/pay.jar");
-        Write(app, "userlib/pay.jar.Shop.RequiredLib", "");
-        Write(app, "userlib/other.jar");
+        app.Write("userlib/pay.jar", "userlib/pay.jar.Shop.RequiredLib", "userlib/other.jar");
         Depend(app, "com.example", "money", "2.0");
         var repo = Path.Combine(app.Dir, "m2");
         Directory.CreateDirectory(Path.Combine(repo, "com/example/money/2.0"));
         File.WriteAllText(Path.Combine(repo, "com/example/money/2.0/money-2.0.jar"), "jar");
 
-        var result = MxWithRepo(app, repo, "create-module-package", app.Mpr, "Shop", "-d", "out", "-l");
+        var result = Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "create-module-package", app.Mpr, "Shop", "-d", "out", "-l");
 
         Assert.True(result.ExitCode == 0, result.Out + result.Err);
         var entries = Entries(Path.Combine(app.Dir, "out", "Shop.mpk"));
@@ -104,7 +87,7 @@ public class ModulesTests
     {
         using var app = App();
         Depend(app, "com.example", "missing", "1.0");
-        var result = MxWithRepo(app, Path.Combine(app.Dir, "m2"), "create-module-package", app.Mpr, "Shop");
+        var result = Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", Path.Combine(app.Dir, "m2"), "create-module-package", app.Mpr, "Shop");
         Assert.Equal(1, result.ExitCode);
         Assert.Contains("dependency synchronization", result.Out);
         Assert.Contains("com.example:missing:1.0", result.Out);
@@ -114,7 +97,7 @@ public class ModulesTests
     public void CreateModulePackage_ErrorInModule_StopsExport()
     {
         using var app = App();
-        app.Add("JavaActions$JavaAction", TestApp.Id(app.Unit("Projects$Module", "Shop")), "Documents", new JObject { ["Name"] = "JA_Pay" });
+        app.AddDocument("JavaActions$JavaAction", "JA_Pay", module: "Shop");
         var result = app.Mx("create-module-package", app.Mpr, "Shop", "-m");
         Assert.Equal(1, result.ExitCode);
         Assert.Contains("ERROR: The module contains errors", result.Out);
@@ -125,9 +108,8 @@ public class ModulesTests
     public void CreateModulePackage_UsageOfOtherModule_Warns()
     {
         using var app = App();
-        var shop = app.Unit("Projects$Module", "Shop");
-        app.Add("Projects$Module", TestApp.Id(app.Unit("Projects$Project")), "Modules", new JObject { ["Name"] = "Admin" });
-        app.Add("Microflows$Microflow", TestApp.Id(shop), "Documents", new JObject { ["Name"] = "ACT_Pay", ["AllowedModuleRoles"] = new JArray("Admin.Manager") });
+        app.AddModule("Admin");
+        app.AddDocument("Microflows$Microflow", "ACT_Pay", new JObject { ["AllowedModuleRoles"] = new JArray("Admin.Manager") }, "Shop");
         var result = app.Mx("create-module-package", app.Mpr, "Shop", "-m");
         Assert.True(result.ExitCode == 0, result.Out + result.Err);
         Assert.Contains("WARNING: The module uses other modules", result.Out);
@@ -149,7 +131,7 @@ public class ModulesTests
         Assert.True(File.Exists(Path.Combine(target.Dir, "javasource/Shop/actions/JA_Pay.java")));
         var again = target.Mx("module-import", mpk, target.Mpr);
         Assert.Contains("Module 'Shop' already exist in the app.", again.Out);
-        Assert.Equal(303 % 256, again.ExitCode); // 303: a Unix exit code keeps its low 8 bits
+        Assert.Equal(Mx.Code(303), again.ExitCode);
     }
 
     [Theory]
@@ -192,7 +174,7 @@ public class ModulesTests
     public void CreateSolutionPackage_CarriesProtectedModuleAsAddOnPackage()
     {
         using var app = App("Protected");
-        Write(app, "resources/readme.txt");
+        app.Write("resources/readme.txt");
 
         var result = app.Mx("create-solution-package", app.Mpr, "-d", "out");
 

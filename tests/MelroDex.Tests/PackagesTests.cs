@@ -88,7 +88,7 @@ public class PackagesTests
     public void CreateProjectPackageWritesAnAppPackageThatServesAsATemplate()
     {
         using var app = TestApp.Create();
-        Write(app, "javasource/MyFirstModule/actions/A.java", "widgets/W.mpk", "vendorlib/v.jar", "deployment/data/snapshot.zip");
+        app.Write("javasource/MyFirstModule/actions/A.java", "widgets/W.mpk", "vendorlib/v.jar", "deployment/data/snapshot.zip");
 
         var (exitCode, output, _) = app.Mx("create-project-package", app.Mpr, "-s", "-d", "out");
 
@@ -204,20 +204,11 @@ public class PackagesTests
     private static string Dump(TestApp app) =>
         string.Join("\n", app.Units().OrderBy(u => u.UnitID).Select(u => $"{u.UnitID} {u.ContainerID} {u.ContainmentName} {u.Contents.ToString(Newtonsoft.Json.Formatting.None)}"));
 
-    private static void Write(TestApp app, params string[] files)
-    {
-        foreach (var file in files)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(app.Dir, file))!);
-            File.WriteAllText(Path.Combine(app.Dir, file), file);
-        }
-    }
-
     /// <summary>Zips the (V1) app at an older version as old.mpk, carrying userlib/u.jar.</summary>
     private static string OldPackage(TestApp app)
     {
         MprFile.SetProductVersion(app.Mpr, "9.24.0.1");
-        Write(app, "userlib/u.jar");
+        app.Write("userlib/u.jar");
         var path = Path.Combine(app.Dir, "old.mpk");
         using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
         zip.CreateEntryFromFile(app.Mpr, "App.mpr");

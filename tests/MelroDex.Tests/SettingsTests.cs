@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zenranix.Modeler.Storage;
@@ -7,18 +6,6 @@ namespace Zenranix.MelroDex.Tests;
 
 public class SettingsTests
 {
-    // Exit codes above 255 reach the caller modulo 256 outside Windows.
-    private static int Code(int code) => OperatingSystem.IsWindows() ? code : code & 255;
-
-    private static JObject Part(JObject settings, string type) => (JObject)settings["Parts"]!.First(p => (string)p["$Type"] == type);
-
-    private static void EditSettings(TestApp app, string part, Action<JObject> edit)
-    {
-        var settings = app.Unit("Settings$ProjectSettings");
-        edit(Part(settings, part));
-        app.Save(settings);
-    }
-
     private static Dictionary<Guid, string> Snapshot(TestApp app) => app.Units().ToDictionary(u => u.UnitID, u => u.Contents.ToString());
 
     private static Guid[] Changed(TestApp app, Dictionary<Guid, string> before) =>
@@ -27,19 +14,16 @@ public class SettingsTests
     // A second module "Lib" exported as a package, version 3.1.0, with the managed dependencies given.
     private static JObject AddLib(TestApp app, params JObject[] jars)
     {
-        var module = app.Add("Projects$Module", TestApp.Id(app.Unit("Projects$Project")), "Modules", new JObject { ["Name"] = "Lib" });
+        var module = app.AddModule("Lib");
         return app.Add("Projects$ModuleSettings", TestApp.Id(module), "ModuleSettings",
             new JObject { ["Version"] = "3.1.0", ["ExportLevel"] = "Package", ["JarDependencies"] = new JArray(jars) });
     }
-
-    private static (int ExitCode, string Out, string Err) Run(string dir, string variable, string value, params string[] args) =>
-        Mx.RunWith(dir, variable, value, args);
 
     [Fact]
     public void SetAppVersionChangesOnlyTheSettings()
     {
         using var app = TestApp.Create();
-        EditSettings(app, "Settings$DistributionSettings", d => d["IsDistributable"] = true);
+        app.EditSettings("Settings$DistributionSettings", d => d["IsDistributable"] = true);
         Assert.Equal("1.0.0", app.Mx("show-app-version", "App.mpr").Out.Trim());
         var before = Snapshot(app);
         var set = app.Mx("set-app-version", "App.mpr", "2.1.0");
@@ -53,26 +37,24 @@ public class SettingsTests
     public void AppVersionErrors()
     {
         using var app = TestApp.Create();
-        Assert.Equal(Code(313), app.Mx("show-app-version", "App.mpr").ExitCode);
-        Assert.Equal(Code(313), app.Mx("set-app-version", "App.mpr", "2.0.0").ExitCode);
-        Assert.Equal(Code(124), app.Mx("set-app-version", "App.mpr", "2.x").ExitCode);
+        Assert.Equal(Mx.Code(313), app.Mx("show-app-version", "App.mpr").ExitCode);
+        Assert.Equal(Mx.Code(313), app.Mx("set-app-version", "App.mpr", "2.0.0").ExitCode);
+        Assert.Equal(Mx.Code(124), app.Mx("set-app-version", "App.mpr", "2.x").ExitCode);
         var missing = app.Mx("show-app-version", "Nope.mpr");
-        Assert.Equal(Code(111), missing.ExitCode);
+        Assert.Equal(Mx.Code(111), missing.ExitCode);
         Assert.Contains("Nope.mpr doesn't exist", missing.Out);
         File.WriteAllText(Path.Combine(app.Dir, "Bad.mpr"), "no project");
-        Assert.Equal(Code(312), app.Mx("show-app-version", "Bad.mpr").ExitCode);
-        var settings = app.Unit("Settings$ProjectSettings");
-        Part(settings, "Settings$DistributionSettings").Remove();
-        app.Save(settings);
-        Assert.Equal(Code(300), app.Mx("show-app-version", "App.mpr").ExitCode);
+        Assert.Equal(Mx.Code(312), app.Mx("show-app-version", "Bad.mpr").ExitCode);
+        app.EditSettings("Settings$DistributionSettings", d => d.Remove());
+        Assert.Equal(Mx.Code(300), app.Mx("show-app-version", "App.mpr").ExitCode);
     }
 
     [Fact]
     public void ShowBasedOnVersion()
     {
         using var app = TestApp.Create();
-        Assert.Equal(Code(315), app.Mx("show-app-version", "App.mpr", "-b").ExitCode);
-        EditSettings(app, "Settings$DistributionSettings", d => d["BasedOnVersion"] = "0.9.0");
+        Assert.Equal(Mx.Code(315), app.Mx("show-app-version", "App.mpr", "-b").ExitCode);
+        app.EditSettings("Settings$DistributionSettings", d => d["BasedOnVersion"] = "0.9.0");
         var result = app.Mx("show-app-version", "App.mpr", "-b");
         Assert.Equal((0, "0.9.0"), (result.ExitCode, result.Out.Trim()));
     }
@@ -112,7 +94,7 @@ public class SettingsTests
     public void ShowJavaVersion()
     {
         using var app = TestApp.Create();
-        EditSettings(app, "Settings$RuntimeSettings", r => r["JavaVersion"] = "Java11");
+        app.EditSettings("Settings$RuntimeSettings", r => r["JavaVersion"] = "Java11");
         var result = app.Mx("show-java-version", "App.mpr");
         Assert.Equal((0, "11"), (result.ExitCode, result.Out.Trim()));
     }
@@ -122,15 +104,15 @@ public class SettingsTests
     {
         using var app = TestApp.Create();
         var repo = Path.Combine(app.Dir, "repo");
-        var none = Run(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr");
+        var none = Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr");
         Assert.Equal((0, "There are no managed Java dependencies in the project"), (none.ExitCode, none.Out.Trim()));
-        AddLib(app, new JObject { ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Projects$JarDependency", ["GroupId"] = "org.example", ["ArtifactId"] = "util", ["Version"] = "1.2" });
-        var missing = Run(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr");
+        AddLib(app, TestApp.Obj("Projects$JarDependency", new JObject { ["GroupId"] = "org.example", ["ArtifactId"] = "util", ["Version"] = "1.2" }));
+        var missing = Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr");
         Assert.Equal(1, missing.ExitCode);
         Assert.Contains("org.example:util:1.2", missing.Out.Split('\n').Last(l => l.Trim() != ""));
         Directory.CreateDirectory(Path.Combine(repo, "org", "example", "util", "1.2"));
         File.WriteAllText(Path.Combine(repo, "org", "example", "util", "1.2", "util-1.2.jar"), "jar");
-        Assert.Equal(0, Run(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr").ExitCode);
+        Assert.Equal(0, Mx.RunWith(app.Dir, "ZENRANIX_MAVEN_REPO", repo, "sync-java-dependencies", "App.mpr").ExitCode);
         Assert.Equal("jar", File.ReadAllText(Path.Combine(app.Dir, "vendorlib", "util-1.2.jar")));
     }
 
@@ -190,7 +172,7 @@ public class SettingsTests
             Directory.CreateDirectory(Path.Combine(dir, version));
             File.WriteAllText(Path.Combine(dir, version, "Settings.json"), new JObject { ["SecretsByFilePath"] = secrets }.ToString());
         }
-        string[] Lines(params string[] args) => Run(app.Dir, "ZENRANIX_SETTINGS_DIR", dir, args).Out.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        string[] Lines(params string[] args) => Mx.RunWith(app.Dir, "ZENRANIX_SETTINGS_DIR", dir, args).Out.Split('\n', StringSplitOptions.RemoveEmptyEntries);
         var kept = new[] { $"{app.Mpr}\t10.18.0\tToken", $"{app.Mpr}\t10.24.0\tApi", $"{app.Mpr}\t10.24.0\tDb" };
         var missing = new[] { $"{gone}\t10.18.0\tToken", $"{gone}\t10.24.0\tDb" };
         Assert.Equal(kept.Concat(missing).Order(StringComparer.Ordinal), Lines("show-private-values"));
@@ -205,7 +187,7 @@ public class SettingsTests
         var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         foreach (var (args, message) in new[] { (new[] { "--not-on-disk" }, "specify either -n"), (new[] { "-n", "--item", "a b" }, "item should be path, version and key") })
         {
-            var result = Run(Path.GetTempPath(), "ZENRANIX_SETTINGS_DIR", dir, args.Prepend("delete-private-values").ToArray());
+            var result = Mx.RunWith(Path.GetTempPath(), "ZENRANIX_SETTINGS_DIR", dir, args.Prepend("delete-private-values").ToArray());
             Assert.Equal(2, result.ExitCode);
             Assert.Contains(message, result.Err);
             Assert.Contains("Usage: mx delete-private-values", result.Out);

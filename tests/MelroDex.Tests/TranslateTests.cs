@@ -10,32 +10,19 @@ public class TranslateTests
     private static TestApp CreateApp(out JObject page)
     {
         var app = TestApp.Create();
-        var settings = app.Unit("Settings$ProjectSettings");
-        var languages = (JArray)settings["Parts"]!.First(p => (string)p["$Type"] == "Settings$LanguageSettings")["Languages"];
-        languages.Add(new JObject { ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Texts$Language", ["Code"] = "nl_NL" });
-        app.Save(settings);
-        var module = app.Unit("Projects$Module", "MyFirstModule");
-        page = app.Add("Pages$Page", TestApp.Id(module), "Documents", new JObject
+        app.EditSettings("Settings$LanguageSettings", l => ((JArray)l["Languages"]).Add(TestApp.Obj("Texts$Language", new JObject { ["Code"] = "nl_NL" })));
+        page = app.AddDocument("Pages$Page", "Home", new JObject
         {
-            ["Name"] = "Home",
             ["Title"] = Text(("en_US", "Home")),
-            ["Widgets"] = new JArray(new JObject
-            {
-                ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Pages$ActionButton", ["Name"] = "saveButton",
-                ["Caption"] = Text(("en_US", "Save"), ("nl_NL", "Opslaan"))
-            })
+            ["Widgets"] = new JArray(TestApp.Obj("Pages$ActionButton", new JObject { ["Name"] = "saveButton", ["Caption"] = Text(("en_US", "Save"), ("nl_NL", "Opslaan")) }))
         });
         return app;
     }
 
-    private static JObject Text(params (string Code, string Text)[] translations) => new()
+    private static JObject Text(params (string Code, string Text)[] translations) => TestApp.Obj("Texts$Text", new JObject
     {
-        ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Texts$Text",
-        ["Translations"] = new JArray(translations.Select(t => new JObject
-        {
-            ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = "Texts$Translation", ["LanguageCode"] = t.Code, ["Text"] = t.Text
-        }))
-    };
+        ["Translations"] = new JArray(translations.Select(t => TestApp.Obj("Texts$Translation", new JObject { ["LanguageCode"] = t.Code, ["Text"] = t.Text })))
+    });
 
     private static string Translation(TestApp app, string property, string code)
     {

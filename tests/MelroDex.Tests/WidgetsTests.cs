@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
 using Xunit;
@@ -8,53 +7,17 @@ namespace Zenranix.MelroDex.Tests;
 
 public class WidgetsTests
 {
-    private static JObject Obj(string type, JObject props)
-    {
-        var obj = new JObject { ["$ID"] = Guid.NewGuid().ToString(), ["$Type"] = type };
-        obj.Merge(props);
-        return obj;
-    }
-
     private static JArray List(string type, string name, params string[] values) =>
-        new(values.Select(v => Obj(type, new JObject { [name] = v })));
-
-    private static Guid Module(TestApp app, string name = "MyFirstModule") => TestApp.Id(app.Unit("Projects$Module", name));
-
-    private static JObject Document(TestApp app, string type, string name, JObject props, string module = "MyFirstModule")
-    {
-        props["Name"] = name;
-        return app.Add(type, Module(app, module), "Documents", props);
-    }
-
-    private static JObject Widget(string id, params string[] keys) => Obj("CustomWidgets$CustomWidget", new JObject
-    {
-        ["Name"] = "w1", ["WidgetId"] = id,
-        ["Properties"] = new JArray(keys.Select(k => Obj("CustomWidgets$WidgetProperty", new JObject { ["Key"] = k, ["Value"] = "1" })))
-    });
-
-    private static void Package(TestApp app, string name, string[] keys, params string[] deps)
-    {
-        Directory.CreateDirectory(Path.Combine(app.Dir, "widgets"));
-        using var zip = ZipFile.Open(Path.Combine(app.Dir, "widgets", name + ".mpk"), ZipArchiveMode.Create);
-        void Write(string path, string text)
-        {
-            using var writer = new StreamWriter(zip.CreateEntry(path).Open());
-            writer.Write(text);
-        }
-        Write("package.xml", $"<package><clientModule name=\"{name}\" version=\"1.0.0\"><widgetFiles><widgetFile path=\"{name}.xml\"/></widgetFiles></clientModule></package>");
-        Write(name + ".xml", $"<widget id=\"com.example.{name}\"><properties>"
-            + string.Concat(keys.Select(k => $"<property key=\"{k}\" type=\"integer\" defaultValue=\"7\"/>")) + "</properties><nativeDependencies>"
-            + string.Concat(deps.Select(d => $"<nativeDependency name=\"{d.Split('@')[0]}\" version=\"{d.Split('@')[1]}\"/>")) + "</nativeDependencies></widget>");
-    }
+        new(values.Select(v => TestApp.Obj(type, new JObject { [name] = v })));
 
     [Fact]
     public void UpdateWidgetsBringsAnOutOfDateWidgetInLine()
     {
         using var app = TestApp.Create();
-        Document(app, "Pages$Page", "Home", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User"), ["Widgets"] = new JArray(Widget("com.example.Slider", "min", "old")) });
-        Package(app, "Slider", new[] { "min", "max" }, "react-native-slider@2.0.0");
-        var dependencies = new JArray(Obj("JavaScriptActions$NativeDependency", new JObject { ["Name"] = "react-native-geo", ["Version"] = "1.0.0" }));
-        Document(app, "JavaScriptActions$JavaScriptAction", "Locate", new JObject { ["NativeDependencies"] = dependencies });
+        app.AddDocument("Pages$Page", "Home", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User"), ["Widgets"] = new JArray(TestApp.Widget("w1", "com.example.Slider", "min", "old")) });
+        app.WidgetPackage("Slider", new[] { "min", "max" }, "react-native-slider@2.0.0");
+        var dependencies = new JArray(TestApp.Obj("JavaScriptActions$NativeDependency", new JObject { ["Name"] = "react-native-geo", ["Version"] = "1.0.0" }));
+        app.AddDocument("JavaScriptActions$JavaScriptAction", "Locate", new JObject { ["NativeDependencies"] = dependencies });
         Assert.Contains("[CE0463]", app.Mx("check", "App.mpr").Out);
         var (stale, _, staleErr) = app.Mx("collect-native-deps", "App.mpr");
         Assert.Equal(3, stale);
@@ -88,9 +51,9 @@ public class WidgetsTests
     public void CollectNativeDepsReportsConflictingVersions()
     {
         using var app = TestApp.Create();
-        Document(app, "Pages$Page", "Home", new JObject { ["Widgets"] = new JArray(Widget("com.example.Map", "zoom"), Widget("com.example.Camera")) });
-        Package(app, "Map", new[] { "zoom" }, "react-native-svg@1.2.0");
-        Package(app, "Camera", new string[0], "react-native-svg@1.3.0");
+        app.AddDocument("Pages$Page", "Home", new JObject { ["Widgets"] = new JArray(TestApp.Widget("w1", "com.example.Map", "zoom"), TestApp.Widget("w1", "com.example.Camera")) });
+        app.WidgetPackage("Map", new[] { "zoom" }, "react-native-svg@1.2.0");
+        app.WidgetPackage("Camera", new string[0], "react-native-svg@1.3.0");
 
         var (exitCode, _, error) = app.Mx("collect-native-deps", "App.mpr");
 
@@ -103,8 +66,8 @@ public class WidgetsTests
     public void RenameDesignPropertiesRenamesOldNames()
     {
         using var app = TestApp.Create();
-        var appearance = Obj("Forms$Appearance", new JObject { ["DesignProperties"] = List("Forms$DesignPropertyValue", "Key", "Spacing old", "Other") });
-        Document(app, "Pages$Page", "Home", new JObject { ["Widgets"] = new JArray(Obj("Forms$DivContainer", new JObject { ["Name"] = "c1", ["Appearance"] = appearance })) });
+        var appearance = TestApp.Obj("Forms$Appearance", new JObject { ["DesignProperties"] = List("Forms$DesignPropertyValue", "Key", "Spacing old", "Other") });
+        app.AddDocument("Pages$Page", "Home", new JObject { ["Widgets"] = new JArray(TestApp.Obj("Forms$DivContainer", new JObject { ["Name"] = "c1", ["Appearance"] = appearance })) });
         var web = Directory.CreateDirectory(Path.Combine(app.Dir, "themesource", "atlas_core", "web")).FullName;
         File.WriteAllText(Path.Combine(web, "design-properties.json"), "{\"DivContainer\": [{\"name\": \"Spacing\", \"oldNames\": [\"Spacing old\"]}]}");
 
@@ -121,21 +84,21 @@ public class WidgetsTests
         var app = TestApp.Create();
         var security = app.Unit("Security$ProjectSecurity");
         security["SecurityLevel"] = level;
-        security["UserRoles"] = new JArray(Obj("Security$UserRole", new JObject { ["Name"] = "Clerk", ["ModuleRoles"] = new JArray("MyFirstModule.User") }));
+        security["UserRoles"] = new JArray(TestApp.Obj("Security$UserRole", new JObject { ["Name"] = "Clerk", ["ModuleRoles"] = new JArray("MyFirstModule.User") }));
         app.Save(security);
         var moduleSecurity = app.Unit("Security$ModuleSecurity");
         moduleSecurity["ModuleRoles"] = List("Security$ModuleRole", "Name", "User", "Admin");
         app.Save(moduleSecurity);
         var domainModel = app.Unit("DomainModels$DomainModel");
-        var rule = Obj("DomainModels$AccessRule", new JObject { ["ModuleRoles"] = new JArray("MyFirstModule.User"), ["AllowCreate"] = true, ["AllowDelete"] = false, ["DefaultMemberAccessRights"] = "ReadWrite" });
-        domainModel["Entities"] = new JArray(Obj("DomainModels$Entity", new JObject
+        var rule = TestApp.Obj("DomainModels$AccessRule", new JObject { ["ModuleRoles"] = new JArray("MyFirstModule.User"), ["AllowCreate"] = true, ["AllowDelete"] = false, ["DefaultMemberAccessRights"] = "ReadWrite" });
+        domainModel["Entities"] = new JArray(TestApp.Obj("DomainModels$Entity", new JObject
         {
             ["Name"] = "Order", ["Attributes"] = List("DomainModels$Attribute", "Name", "Number"), ["AccessRules"] = new JArray(rule)
         }));
         app.Save(domainModel);
-        Document(app, "Pages$Page", "Home", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User") });
-        Document(app, "Microflows$Microflow", "ACT_Save", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User") });
-        var store = app.Add("Projects$Module", TestApp.Id(app.Unit("Projects$Project")), "Modules", new JObject { ["Name"] = "Store", ["FromAppStore"] = true });
+        app.AddDocument("Pages$Page", "Home", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User") });
+        app.AddDocument("Microflows$Microflow", "ACT_Save", new JObject { ["AllowedModuleRoles"] = new JArray("MyFirstModule.User") });
+        var store = app.AddModule("Store", new JObject { ["FromAppStore"] = true });
         app.Add("Security$ModuleSecurity", TestApp.Id(store), "ModuleSecurity", new JObject { ["ModuleRoles"] = List("Security$ModuleRole", "Name", "Viewer") });
         return app;
     }

@@ -51,7 +51,7 @@ namespace Zenranix.Modeler.Common
         /// <summary>The located object: the ModuleDocument, or the element.</summary>
         public object Object { get; }
 
-        public StorageUnit Document { get; }
+        private StorageUnit Document { get; }
 
         public Guid DocumentId => Document.ID;
 

@@ -4,6 +4,7 @@
 // security is on) and CD0001 (the app runs on Java 11).
 using Zenranix.Modeler.Common;
 using Zenranix.Modeler.Core;
+using Zenranix.Modeler.Projects.Security;
 using Zenranix.Modeler.Settings;
 using Zenranix.Modeler.Utility;
 using Zenranix.Modeler.WebUI.Forms.Widgets.CustomWidgets;
@@ -46,7 +47,7 @@ namespace Zenranix.Modeler.Projects.Checks
             return new ProblemList(DuplicateNames(documents)
                 .Concat(OutOfDateWidgets(project, documents))
                 .Concat(DocumentsNoRoleMayOpen(project, documents))
-                .Concat(JavaVersion(project)));
+                .Concat(DeprecatedJavaVersion(project)));
         }
 
         private static IEnumerable<IProblemInfo> DuplicateNames(IEnumerable<ModuleDocument> documents) =>
@@ -69,8 +70,7 @@ namespace Zenranix.Modeler.Projects.Checks
 
         private static IEnumerable<IProblemInfo> DocumentsNoRoleMayOpen(IProject project, IEnumerable<ModuleDocument> documents)
         {
-            var security = ((Project)project).ContainedUnits.FirstOrDefault(u => u.TypeName == "Security$ProjectSecurity");
-            if (security == null || security.Get<string>("SecurityLevel") == "CheckNothing")
+            if (project.Security?.SecurityLevel is null or SecurityLevel.CheckNothing)
             {
                 return Enumerable.Empty<IProblemInfo>();
             }
@@ -80,10 +80,10 @@ namespace Zenranix.Modeler.Projects.Checks
                     $"No module role is allowed to open {d.Unit.TypeName.Split('$').Last().ToLowerInvariant()} '{d.Name}'.", new DocumentLocation(d)));
         }
 
-        private static IEnumerable<IProblemInfo> JavaVersion(IProject project)
+        private static IEnumerable<IProblemInfo> DeprecatedJavaVersion(IProject project)
         {
             var runtimeSettings = project.Settings?.RuntimeSettings;
-            if (runtimeSettings?.Get<string>("JavaVersion") == nameof(Settings.JavaVersion.Java11))
+            if (runtimeSettings?.JavaVersion == JavaVersion.Java11)
             {
                 yield return new ProblemInfo(ProblemSeverity.Deprecation, "CD0001",
                     "Java 11 is deprecated. Select Java 17 or Java 21 in the app's runtime settings.", new DocumentLocation(runtimeSettings));

@@ -17,11 +17,10 @@ namespace Zenranix.Modeler.CodeActions
 
         public static readonly IReadOnlyList<CodeActionKind> All = [Java, JavaScript];
 
-        public string TypeName { get; } = typeName;
         public string Label { get; } = label;
 
         public IEnumerable<StorageUnit> GetActions(IModule module) =>
-            module.GetAllStorageObjects<StorageUnit>().Where(u => u.TypeName == TypeName);
+            module.GetAllStorageObjects<StorageUnit>().Where(u => u.TypeName == typeName);
 
         /// <summary>The action's source file, relative to the app folder.</summary>
         public string GetRelativePath(IModule module, StorageUnit action) =>

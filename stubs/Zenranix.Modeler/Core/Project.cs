@@ -25,7 +25,7 @@ namespace Zenranix.Modeler.Core
 
     public interface IModule : IStorageUnit
     {
-        string Name { get; set; }
+        string Name { get; }
         bool FromAppStore { get; }
         bool IsThemeModule { get; }
         ModuleSettings ModuleSettings { get; }
@@ -43,8 +43,9 @@ namespace Zenranix.Modeler.Core
     {
         public IProject Project { get; set; }
 
-        public event Action<IProject, bool> ProjectOpened;
-
-        public void RaiseProjectOpened(bool isNewProject) => ProjectOpened?.Invoke(Project, isNewProject);
+        /// <summary>Nothing in the stand-in follows a project being opened, so there is no one to tell.</summary>
+        public void RaiseProjectOpened(bool isNewProject)
+        {
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Zenranix.Modeler.Dependencies
     [Service]
     public class DependencyCandidateFinder(IFileSystemPluginRegistry fileSystemPluginRegistry) : IDependencyCandidateFinder
     {
-        public const string UserLibFolder = "userlib";
+        private const string UserLibFolder = "userlib";
 
         public IEnumerable<string> GetDependencyCandidates(IModule module)
         {

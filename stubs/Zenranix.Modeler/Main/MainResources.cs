@@ -18,11 +18,10 @@ namespace Zenranix.Modeler.Main
             get
             {
                 var path = Path.Combine(Path.GetTempPath(), "mx-template-" + Path.GetRandomFileName() + ".mpk");
-                var fileSystem = DIContainer.ServiceLocator.ObsoleteResolve<IFileSystem>();
                 try
                 {
-                    fileSystem.WithAllowedPath(path, () => DIContainer.ServiceLocator.ObsoleteResolve<IPackager>().WritePackage(path, PackageManifest.ForProject(TemplateName), Path.GetTempPath(),
-                        new Metadata { ProductVersion = ModelerVersion.Current.ToString(), FormatVersion = DatabaseFormat.V1 }, BlankUnits()));
+                    DIContainer.ServiceLocator.ObsoleteResolve<IPackager>().WritePackage(path, PackageManifest.ForProject(TemplateName), Path.GetTempPath(),
+                        new Metadata { ProductVersion = ModelerVersion.Current.ToString(), FormatVersion = DatabaseFormat.V1 }, BlankUnits());
                     return File.ReadAllBytes(path);
                 }
                 finally
@@ -43,8 +42,8 @@ namespace Zenranix.Modeler.Main
             }
 
             var project = Obj("Projects$Project");
-            Add(Guid.Parse((string)project["$ID"]), "", project);
-            var projectId = units[0].UnitID;
+            var projectId = Guid.Parse((string)project["$ID"]);
+            Add(projectId, "", project);
             Add(projectId, "ProjectDocuments", Obj("Settings$ProjectSettings",
                 ("Parts", new JArray(
                     Obj("Settings$LanguageSettings", ("DefaultLanguageCode", "en_US"), ("Languages", new JArray(Obj("Texts$Language", ("Code", "en_US"))))),

@@ -19,9 +19,9 @@ namespace Zenranix.Modeler.MergeLib.UnitsAlgorithm
     [Service]
     public class UnitsAlgorithm : IUnitsAlgorithm
     {
-        private readonly IFileSystem fileSystem;
+        private readonly FileSystem fileSystem;
 
-        public UnitsAlgorithm(IFileSystem fileSystem)
+        public UnitsAlgorithm(FileSystem fileSystem)
         {
             this.fileSystem = fileSystem;
         }
@@ -86,7 +86,7 @@ namespace Zenranix.Modeler.MergeLib.UnitsAlgorithm
                 allConflicts.AddRange(conflicts);
             }
 
-            var target = ((FileSystem)fileSystem).Allowed(mineFilePath);
+            var target = fileSystem.Allowed(mineFilePath);
             MprFile.SaveUnits(target, save);
             MprFile.DeleteUnits(target, delete);
             return (allConflicts.Count == 0, items, allConflicts);

@@ -73,8 +73,7 @@ namespace Zenranix.Modeler.MxAssist.BestPracticeBot.Interfaces
         }
 
         public bool IsSuppressed(IProject project, BestPracticeBotRecommendation recommendation) =>
-            settingsManager.GetPart<SuppressionRules>(project).Any(r => r.ErrorCode == recommendation.Code &&
-                (r.DocumentId == null || r.DocumentId == recommendation.CauseLocation.DocumentId));
+            settingsManager.GetPart<SuppressionRules>(project).Any(r => r.Suppresses(recommendation.Code, new[] { recommendation.CauseLocation }));
     }
 
     /// <summary>What one analysis looks at: the objects of the modules to analyze.</summary>
@@ -104,20 +103,13 @@ namespace Zenranix.Modeler.MxAssist.BestPracticeBot.Interfaces
     public abstract class BestPracticeFixer
     {
         public abstract bool CanFix(BestPracticeBotRecommendation recommendation);
-        public abstract void Fix(BestPracticeBotRecommendation recommendation);
     }
 
-    /// <summary>Fixes MXM001 by putting ACT_ before the microflow's name.</summary>
+    /// <summary>Can fix MXM001 (by putting ACT_ before the microflow's name; mx only reports that it can).</summary>
     public class MicroflowPrefixFixer : BestPracticeFixer
     {
         public override bool CanFix(BestPracticeBotRecommendation recommendation) =>
             recommendation.Code == "MXM001" && recommendation.CauseLocation.Object is ModuleDocument;
-
-        public override void Fix(BestPracticeBotRecommendation recommendation)
-        {
-            var microflow = ((ModuleDocument)recommendation.CauseLocation.Object).Unit;
-            microflow.Set("Name", "ACT_" + microflow.Get<string>("Name"));
-        }
     }
 
     public class BestPracticeAnalyticsLocation

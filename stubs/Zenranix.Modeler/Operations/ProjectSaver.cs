@@ -15,9 +15,9 @@ namespace Zenranix.Modeler.Operations
     [Service]
     public class ProjectSaver : IProjectSaver
     {
-        private readonly IFileSystem fileSystem;
+        private readonly FileSystem fileSystem;
 
-        public ProjectSaver(IFileSystem fileSystem)
+        public ProjectSaver(FileSystem fileSystem)
         {
             this.fileSystem = fileSystem;
         }
@@ -28,8 +28,7 @@ namespace Zenranix.Modeler.Operations
             try
             {
                 var p = (Project)project;
-                var metadata = new Metadata { ProductVersion = p.ProductVersion, FormatVersion = format };
-                MprFile.Create(((FileSystem)fileSystem).Allowed(filePath), metadata, p.Units.Select(u => u.ToRecord()).ToList());
+                MprFile.Create(fileSystem.Allowed(filePath), p.Metadata with { FormatVersion = format }, p.Units.Select(u => u.ToRecord()).ToList());
                 return Result.Success();
             }
             catch (Exception e)

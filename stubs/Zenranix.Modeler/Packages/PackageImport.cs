@@ -134,7 +134,7 @@ namespace Zenranix.Modeler.Packages
                     return Result.Failure($"The package has no project file '{projectFilePath}'.");
                 }
                 WriteEntry(entry, targetPath);
-                var contentsDir = Path.GetDirectoryName(PathUtil.ToUnixStyle(projectFilePath)).Replace('\\', '/');
+                var contentsDir = PathUtil.ToUnixStyle(Path.GetDirectoryName(projectFilePath));
                 var prefix = (contentsDir == "" ? "" : contentsDir + "/") + "mprcontents/";
                 foreach (var unitEntry in zipFile.Where(e => !e.IsDirectory && e.FileName.StartsWith(prefix)))
                 {

@@ -3,6 +3,7 @@
 // modules: <modelerModule name version projectFile>; each with <files><file path="..."/></files>.
 using System.Xml.Linq;
 using Zenranix.Modeler.Packages.Metadata;
+using Zenranix.Modeler.Utility;
 
 namespace Zenranix.Modeler.Packages.Metadata
 {
@@ -79,7 +80,7 @@ namespace Zenranix.Modeler.Packages
 
         public void AddFile(string packagePath, string sourcePath)
         {
-            packagePath = packagePath.Replace('\\', '/');
+            packagePath = PathUtil.ToUnixStyle(packagePath);
             if (Files.All(f => f.PackagePath != packagePath))
             {
                 Files.Add((packagePath, sourcePath));

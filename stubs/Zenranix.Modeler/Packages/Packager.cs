@@ -28,16 +28,10 @@ namespace Zenranix.Modeler.Packages
             IEnumerable<UnitRecord> units, IProgressInfo progressInfo = null);
     }
 
+    /// <summary>Writes the package file it is asked for (callers such as convert do not allow its folder first).</summary>
     [Service]
     public class Packager : IPackager
     {
-        private readonly IFileSystem fileSystem;
-
-        public Packager(IFileSystem fileSystem)
-        {
-            this.fileSystem = fileSystem;
-        }
-
         public void Export(string baseDir, IProject project, string packageFilePath, PackageManifest manifest,
             IEnumerable<Guid> encryptedModuleIds = null, IEnumerable<Export.IExportPackageHook> packageHooks = null, IProgressInfo progressInfo = null)
         {
@@ -48,8 +42,7 @@ namespace Zenranix.Modeler.Packages
                 left.UnionWith(p.GetUnit(moduleId)?.GetAllStorageObjects<StorageUnit>().Select(u => u.ID) ?? Enumerable.Empty<Guid>());
             }
             var units = p.Units.Where(u => !left.Contains(u.ID)).Select(u => u.ToRecord()).ToList();
-            var format = p.Format == DatabaseFormat.Unknown ? DatabaseFormat.Default : p.Format;
-            WritePackage(packageFilePath, manifest, baseDir, new Storage.Metadata { ProductVersion = p.ProductVersion, FormatVersion = format }, units, progressInfo);
+            WritePackage(packageFilePath, manifest, baseDir, p.Metadata, units, progressInfo);
         }
 
         public void WritePackage(string packageFilePath, PackageManifest manifest, string baseDir, Storage.Metadata metadata,
@@ -66,7 +59,7 @@ namespace Zenranix.Modeler.Packages
                 zip.AddEntry(PackageXml.FileName, manifest.ToXml(metadata.ProductVersion, projectFile).ToString());
                 foreach (var file in Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories))
                 {
-                    zip.AddEntry(Path.GetRelativePath(tempDir, file).Replace('\\', '/'), File.ReadAllBytes(file));
+                    zip.AddEntry(PathUtil.ToUnixStyle(Path.GetRelativePath(tempDir, file)), File.ReadAllBytes(file));
                 }
                 foreach (var (packagePath, sourcePath) in manifest.Files)
                 {
@@ -77,12 +70,8 @@ namespace Zenranix.Modeler.Packages
                     }
                     zip.AddEntry(packagePath, File.ReadAllBytes(source));
                 }
-                // The package file is the one place the packager was asked to write.
-                fileSystem.WithAllowedPath(packageFilePath, () =>
-                {
-                    using var output = fileSystem.OpenNewFileForWriting(packageFilePath);
-                    zip.Save(output);
-                });
+                using var output = File.Create(packageFilePath);
+                zip.Save(output);
             }
             finally
             {

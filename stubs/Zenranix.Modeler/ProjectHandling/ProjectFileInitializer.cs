@@ -33,12 +33,10 @@ namespace Zenranix.Modeler.ProjectHandling.Creators
     {
         public CreateProjectConfig(string projectName, string outputFolder)
         {
-            ProjectName = projectName;
             ProjectDirectory = Path.GetFullPath(outputFolder);
             ProjectFilePath = Path.Combine(ProjectDirectory, projectName + ".mpr");
         }
 
-        public string ProjectName { get; }
         public string ProjectDirectory { get; }
         public string ProjectFilePath { get; }
     }
@@ -49,8 +47,6 @@ namespace Zenranix.Modeler.ProjectHandling.Creators
         void ReportError(string message, Exception? exception = null);
         void ReportInfo(string message);
         bool GetDebugLogEnabled();
-        bool ContinueAfterLoadException();
-        bool WarnAboutDevelopmentVersions(Metadata metadata);
         Result TryRestoreProjectFile(string? projectFilePath);
         bool TryBackupProjectFile(string? projectFilePath);
     }

@@ -14,13 +14,13 @@ namespace Zenranix.Modeler.ProjectUserSettings
     [Service]
     public class ProjectUserSettingsManager : IProjectUserSettingsManager
     {
-        public const string FileName = "project-settings.user.json";
+        private const string FileName = "project-settings.user.json";
 
         public T GetPart<T>(IProject project) where T : new()
         {
             var path = Path.Combine(project.ProjectDir, FileName);
             var part = File.Exists(path) ? JObject.Parse(File.ReadAllText(path))[typeof(T).Name] : null;
-            return part == null ? new T() : part.ToObject<T>();
+            return part is null or { Type: JTokenType.Null } ? new T() : part.ToObject<T>();
         }
     }
 }

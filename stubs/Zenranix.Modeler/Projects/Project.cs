@@ -54,19 +54,19 @@ namespace Zenranix.Modeler.Projects
     {
         private readonly Dictionary<Guid, StorageUnit> units = new Dictionary<Guid, StorageUnit>();
         private Project systemProject;
+        private DatabaseFormat format;
 
         public List<ProtectedModule> ProtectedModules { get; } = new List<ProtectedModule>();
-
-        public event Action<object> StructureChanged;
 
         public string FilePath { get; private set; }
         public string ProjectDir => Path.GetDirectoryName(FilePath);
         public string Name => Path.GetFileNameWithoutExtension(FilePath);
 
         /// <summary>The Zenranix version the project was last saved with.</summary>
-        public string ProductVersion { get; set; }
+        public string ProductVersion { get; private set; }
 
-        public DatabaseFormat Format { get; set; }
+        /// <summary>The metadata the project is written with: its (converted) version and the storage format it was read in.</summary>
+        public Metadata Metadata => new Metadata { ProductVersion = ProductVersion, FormatVersion = format };
 
         public IEnumerable<StorageUnit> Units => units.Values;
 
@@ -79,7 +79,7 @@ namespace Zenranix.Modeler.Projects
                           ?? throw new InvalidDataException($"'{filePath}' holds no project.");
             project.FilePath = Path.GetFullPath(filePath);
             project.ProductVersion = metadata.ProductVersion;
-            project.Format = metadata.FormatVersion;
+            project.format = metadata.FormatVersion;
             foreach (var unit in all)
             {
                 project.AddUnit(unit);
@@ -104,16 +104,6 @@ namespace Zenranix.Modeler.Projects
             unit.ContainerID = container.ID;
             unit.ContainmentName = containmentName;
             AddUnit(unit);
-        }
-
-        /// <summary>Removes a unit and every unit it contains.</summary>
-        public void RemoveUnit(StorageUnit unit)
-        {
-            foreach (var contained in unit.ContainedUnits.ToList())
-            {
-                RemoveUnit(contained);
-            }
-            units.Remove(unit.ID);
         }
 
         public IEnumerable<IModule> GetModules(ModuleTypeFilter includeModuleType = ModuleTypeFilter.Regular, AppStoreModuleFilter appStoreFilter = AppStoreModuleFilter.IncludeAllModules)
@@ -155,7 +145,7 @@ namespace Zenranix.Modeler.Projects
         public void AddModule(IModule module)
         {
             var source = (Module)module;
-            foreach (var unit in new StorageUnit[] { source }.Concat(source.GetAllStorageObjects<StorageUnit>().Where(u => u != source)).ToList())
+            foreach (var unit in source.GetAllStorageObjects<StorageUnit>().ToList())
             {
                 AddUnit(unit);
             }
@@ -183,7 +173,10 @@ namespace Zenranix.Modeler.Projects
             return true;
         }
 
-        public void RaiseStructureChanged(object changedObject = null) => StructureChanged?.Invoke(changedObject);
+        /// <summary>Nothing in the stand-in caches the project's structure, so there is no one to tell.</summary>
+        public void RaiseStructureChanged(object changedObject = null)
+        {
+        }
     }
 
     [StorageType("Projects$Module")]
@@ -213,11 +206,7 @@ namespace Zenranix.Modeler.Projects
             set => Set("Version", value);
         }
 
-        public ModuleExportLevel ExportLevel
-        {
-            get => Get<ModuleExportLevel>("ExportLevel");
-            set => Set("ExportLevel", value);
-        }
+        public ModuleExportLevel ExportLevel => Get<ModuleExportLevel>("ExportLevel");
 
         public IEnumerable<JarDependency> JarDependencies => GetList<JarDependency>("JarDependencies");
     }

@@ -1,6 +1,6 @@
 // Stand-in for Zenranix Studio Pro's modeler: add-on (protected) modules (Zenranix.Modeler.ProtectedModules).
 // The importer loads every modules/*.mxmodule of an app, a module package, and adds its module read-only to the
-// project's ProtectedModules as ApiModule; the unlocker runs an action with the protected modules' contents open.
+// project's ProtectedModules as ApiModule, contents and all; the unlocker runs an action with those contents open.
 using Zenranix.Modeler.Main.FileSystems;
 using Zenranix.Modeler.Packages;
 using Zenranix.Modeler.Packages.Export;
@@ -39,29 +39,13 @@ namespace Zenranix.Modeler.ProtectedModules
 
     public interface IProtectedModulesUnlocker
     {
-        /// <summary>Whether the protected modules' contents are open (inside a Do with unlock set).</summary>
-        bool IsUnlocked { get; }
-
         T Do<T>(bool unlock, Func<T> action);
     }
 
+    /// <summary>Runs an action with the protected modules' contents open: the stand-in loads them open (ApiModule holds the whole module), so there is nothing to unlock.</summary>
     [Service]
     public class ProtectedModulesUnlocker : IProtectedModulesUnlocker
     {
-        public bool IsUnlocked { get; private set; }
-
-        public T Do<T>(bool unlock, Func<T> action)
-        {
-            var wasUnlocked = IsUnlocked;
-            IsUnlocked = unlock;
-            try
-            {
-                return action();
-            }
-            finally
-            {
-                IsUnlocked = wasUnlocked;
-            }
-        }
+        public T Do<T>(bool unlock, Func<T> action) => action();
     }
 }

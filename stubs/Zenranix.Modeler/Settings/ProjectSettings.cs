@@ -39,19 +39,13 @@ namespace Zenranix.Modeler.Settings
             set => Set("DefaultLanguageCode", value);
         }
 
-        public IEnumerable<StorageObject> Languages => GetList<StorageObject>("Languages");
-
-        public IList<string> GetLanguageCodes() => Languages.Select(l => l.Get<string>("Code")).ToList();
+        public IList<string> GetLanguageCodes() => GetList<StorageObject>("Languages").Select(l => l.Get<string>("Code")).ToList();
     }
 
     [StorageType("Settings$RuntimeSettings")]
     public class RuntimeSettings : StorageObject
     {
-        public JavaVersion JavaVersion
-        {
-            get => Get<JavaVersion>("JavaVersion");
-            set => Set("JavaVersion", value);
-        }
+        public JavaVersion JavaVersion => Get<JavaVersion>("JavaVersion");
     }
 
     [StorageType("Settings$DistributionSettings")]

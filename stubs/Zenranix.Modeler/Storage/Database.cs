@@ -46,27 +46,22 @@ namespace Zenranix.Modeler.Storage
     [Service]
     public class DatabaseManager : IDatabaseManager, IMetadataRetriever
     {
-        private readonly IFileSystem fileSystem;
+        private readonly FileSystem fileSystem;
 
-        public DatabaseManager(IFileSystem fileSystem)
+        public DatabaseManager(FileSystem fileSystem)
         {
             this.fileSystem = fileSystem;
         }
 
-        public T Do<T>(string filePath, Func<IDatabase, T> action) => action(new Database(filePath, (FileSystem)fileSystem));
+        public T Do<T>(string filePath, Func<IDatabase, T> action) => action(new Database(filePath, fileSystem));
 
-        public void Do(string filePath, Action<IDatabase> action) => action(new Database(filePath, (FileSystem)fileSystem));
+        public void Do(string filePath, Action<IDatabase> action) => action(new Database(filePath, fileSystem));
 
+        /// <summary>The file's metadata; of format Unknown (and no version) when it cannot be read.</summary>
         public Metadata RetrieveMetadata(string filePath)
         {
-            try
-            {
-                return MprFile.ReadMetadata(filePath);
-            }
-            catch (Exception e) when (e is IOException or Microsoft.Data.Sqlite.SqliteException or InvalidDataException)
-            {
-                return new Metadata { ProductVersion = null, FormatVersion = DatabaseFormat.Unknown };
-            }
+            var retrieved = ((IMetadataRetriever)this).RetrieveMetadata(filePath);
+            return retrieved.Failed ? new Metadata { FormatVersion = DatabaseFormat.Unknown } : retrieved.Value;
         }
 
         Result<Metadata> IMetadataRetriever.RetrieveMetadata(string filePath)

@@ -145,10 +145,10 @@ namespace Zenranix.Modeler.Storage
             Execute(connection, "UPDATE _MetaData SET _ProductVersion = $version", ("$version", productVersion));
         }
 
-        public static string ContentsDirectory(string mprPath) =>
+        private static string ContentsDirectory(string mprPath) =>
             Path.Combine(Path.GetDirectoryName(Path.GetFullPath(mprPath))!, "mprcontents");
 
-        public static string UnitFilePath(string mprPath, Guid unitId)
+        private static string UnitFilePath(string mprPath, Guid unitId)
         {
             var id = unitId.ToString();
             return Path.Combine(ContentsDirectory(mprPath), id.Substring(0, 2), id.Substring(2, 2), id + ".mxunit");

@@ -21,23 +21,17 @@ namespace Zenranix.Modeler.Storage
         public string QualifiedName { get; }
     }
 
-    public interface IStorageObject
+    public interface IStorageUnit
     {
         Guid ID { get; }
-        string TypeName { get; }
         JObject Data { get; }
-        StorageObject Container { get; }
-    }
-
-    public interface IStorageUnit : IStorageObject
-    {
         Guid ContainerID { get; }
         string ContainmentName { get; }
         IModule GetModule();
         IEnumerable<T> GetAllStorageObjects<T>();
     }
 
-    public class StorageObject : IStorageObject
+    public class StorageObject
     {
         private static readonly ConditionalWeakTable<JObject, StorageObject> Wrappers = new ConditionalWeakTable<JObject, StorageObject>();
         private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new StringEnumConverter() } });
@@ -110,10 +104,6 @@ namespace Zenranix.Modeler.Storage
 
         public void Set<T>(string name, T value) =>
             Data[name] = value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
-
-        public T GetObject<T>(string name) where T : StorageObject => Data[name] is JObject obj ? For(obj) as T : null;
-
-        public void SetObject(string name, StorageObject value) => Data[name] = value?.Data;
 
         public IEnumerable<T> GetList<T>(string name) where T : StorageObject =>
             (Data[name] as JArray)?.OfType<JObject>().Select(For).OfType<T>().ToList() ?? new List<T>();

@@ -10,6 +10,10 @@ namespace Zenranix.Modeler.Suppressions
     {
         public string ErrorCode { get; set; }
         public Guid? DocumentId { get; set; }
+
+        /// <summary>Whether the rule suppresses a problem of the code at the locations: it names no document, or one of theirs.</summary>
+        public bool Suppresses(string errorCode, IEnumerable<DocumentLocation> locations) =>
+            ErrorCode == errorCode && (DocumentId == null || locations.Any(l => l.DocumentId == DocumentId));
     }
 
     /// <summary>The rules, as project-settings.user.json keeps them under "SuppressionRules" and as they are exported.</summary>
@@ -38,12 +42,11 @@ namespace Zenranix.Modeler.Suppressions
 
         public SuppressionChecker(SuppressionRules rules)
         {
-            this.rules = rules ?? new SuppressionRules();
+            this.rules = rules;
         }
 
         public bool IsSuppressed(IProblemInfo problem) =>
-            problem.Severity == ProblemSeverity.Warning && rules.Any(r => r.ErrorCode == problem.ErrorCode &&
-                (r.DocumentId == null || problem.Locations.OfType<DocumentLocation>().Any(l => l.DocumentId == r.DocumentId)));
+            problem.Severity == ProblemSeverity.Warning && rules.Any(r => r.Suppresses(problem.ErrorCode, problem.Locations.OfType<DocumentLocation>()));
     }
 
     [Service]

@@ -23,7 +23,7 @@ namespace Zenranix.Modeler.VersionControl
     [Service]
     public class MergeMarkerService : IMergeMarkerService
     {
-        public const string FileName = ".mergemarker";
+        private const string FileName = ".mergemarker";
 
         private readonly IFileSystem fileSystem;
 
@@ -45,9 +45,9 @@ namespace Zenranix.Modeler.VersionControl
     public class RevConverter : IRevConverter
     {
         private readonly IDatabaseManager databaseManager;
-        private readonly IFileSystem fileSystem;
+        private readonly FileSystem fileSystem;
 
-        public RevConverter(IDatabaseManager databaseManager, IFileSystem fileSystem)
+        public RevConverter(IDatabaseManager databaseManager, FileSystem fileSystem)
         {
             this.databaseManager = databaseManager;
             this.fileSystem = fileSystem;
@@ -64,7 +64,7 @@ namespace Zenranix.Modeler.VersionControl
             {
                 throw new InvalidOperationException($"'{mprFilePath}' (version {project.ProductVersion}) cannot be converted.");
             }
-            MprFile.SetProductVersion(((FileSystem)fileSystem).Allowed(mprFilePath), project.ProductVersion);
+            MprFile.SetProductVersion(fileSystem.Allowed(mprFilePath), project.ProductVersion);
         }
     }
 }

@@ -10,21 +10,19 @@ namespace Zenranix.Modeler.WebUI.Forms.Widgets.CustomWidgets
     /// <summary>A widget definition from a widget package: its id and the properties it declares.</summary>
     public class CustomWidgetType
     {
-        public CustomWidgetType(string widgetId, bool deprecated, WidgetPackage package, List<CustomWidgetPropertyType> properties)
+        public CustomWidgetType(string widgetId, WidgetPackage package, List<CustomWidgetPropertyType> properties)
         {
             WidgetId = widgetId;
-            Deprecated = deprecated;
             Package = package;
             Properties = properties;
         }
 
         public string WidgetId { get; }
-        public bool Deprecated { get; }
         public WidgetPackage Package { get; }
         public List<CustomWidgetPropertyType> Properties { get; }
     }
 
-    public record CustomWidgetPropertyType(string Key, string Type, string DefaultValue);
+    public record CustomWidgetPropertyType(string Key, string DefaultValue);
 
     /// <summary>The type a custom widget refers to.</summary>
     public record CustomWidgetTypeReference(string WidgetId);

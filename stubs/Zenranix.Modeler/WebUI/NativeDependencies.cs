@@ -60,6 +60,7 @@ namespace Zenranix.Modeler.WebUI.Export.Native
 
     public static class NativeDependenciesCollector
     {
+        /// <summary>Collects with the widget packages of the last IWidgetPackageManager.RefreshPackages (the caller refreshes them).</summary>
         public static NativeDependenciesResult Collect(IProject project)
         {
             var packageManager = DIContainer.ServiceLocator.ObsoleteResolve<IWidgetPackageManager>();
@@ -69,7 +70,7 @@ namespace Zenranix.Modeler.WebUI.Export.Native
                 .ToList();
 
             var widgets = units.SelectMany(u => u.GetChildObjects().SelectMany(c => c.GetAllStorageObjects<CustomWidget>()))
-                .Select(w => (Widget: w, Type: packageManager.FindWidgetType(project, w.Type.WidgetId)))
+                .Select(w => (Widget: w, Type: packageManager.FindWidgetType(w.Type.WidgetId)))
                 .ToList();
             var actions = units.Where(u => u.TypeName == "JavaScriptActions$JavaScriptAction").ToList();
             var actionIds = actions.Select(a => $"{a.GetModule()?.Name}.{a.Get<string>("Name")}").ToHashSet();

@@ -12,10 +12,7 @@ namespace Zenranix.Modeler.WebUI.WidgetPackages
 {
     public class WidgetPackage
     {
-        public string FilePath { get; private set; }
-        public string FileName => Path.GetFileName(FilePath);
-        public string Name { get; private set; }
-        public string Version { get; private set; }
+        public string FileName { get; private set; }
         public List<CustomWidgetType> Widgets { get; } = new List<CustomWidgetType>();
         public List<NativeDependency> NativeDependencies { get; } = new List<NativeDependency>();
 
@@ -32,20 +29,14 @@ namespace Zenranix.Modeler.WebUI.WidgetPackages
                     XDocument.Load((zip.GetEntry(path.Replace('\\', '/')) ?? throw new InvalidDataException($"it lacks '{path}'")).Open());
                 var clientModule = Named(ReadXml("package.xml").Root, "clientModule").FirstOrDefault()
                                    ?? throw new InvalidDataException("package.xml has no clientModule");
-                var package = new WidgetPackage
-                {
-                    FilePath = filePath,
-                    Name = (string)clientModule.Attribute("name"),
-                    Version = (string)clientModule.Attribute("version")
-                };
+                var package = new WidgetPackage { FileName = Path.GetFileName(filePath) };
                 foreach (var widgetFile in Named(clientModule, "widgetFile"))
                 {
                     var widget = ReadXml((string)widgetFile.Attribute("path")).Root;
                     package.Widgets.Add(new CustomWidgetType(
                         (string)widget.Attribute("id") ?? throw new InvalidDataException($"a widget in '{widgetFile.Attribute("path")}' has no id"),
-                        (bool?)widget.Attribute("deprecated") ?? false,
                         package,
-                        Named(widget, "property").Select(p => new CustomWidgetPropertyType((string)p.Attribute("key"), (string)p.Attribute("type"), (string)p.Attribute("defaultValue"))).ToList()));
+                        Named(widget, "property").Select(p => new CustomWidgetPropertyType((string)p.Attribute("key"), (string)p.Attribute("defaultValue"))).ToList()));
                     foreach (var dependency in Named(widget, "nativeDependency"))
                     {
                         var name = (string)dependency.Attribute("name");
@@ -70,53 +61,38 @@ namespace Zenranix.Modeler.WebUI.WidgetPackages
 
     public interface IWidgetPackageManager
     {
-        /// <summary>The packages read by the last refresh (unreadable ones are left out).</summary>
-        IReadOnlyList<WidgetPackage> Packages { get; }
-
         /// <summary>Reads the project's widgets/*.mpk.</summary>
         void RefreshPackages(IProject project);
 
         /// <summary>The widget definition with this id in the packages of the last refresh; null when none has it.</summary>
         CustomWidgetType FindWidgetType(string widgetId);
-
-        /// <summary>The widget definition with this id in the project's widgets/*.mpk (read when not yet read); null when none has it.</summary>
-        CustomWidgetType FindWidgetType(IProject project, string widgetId);
     }
 
     [Service]
     public class WidgetPackageManager : IWidgetPackageManager
     {
-        private string projectDir;
-
-        public IReadOnlyList<WidgetPackage> Packages { get; private set; } = new List<WidgetPackage>();
+        /// <summary>The packages read by the last refresh (unreadable ones are left out).</summary>
+        private List<WidgetPackage> packages = new List<WidgetPackage>();
 
         public void RefreshPackages(IProject project)
         {
-            projectDir = project.ProjectDir;
-            var folder = Path.Combine(projectDir, "widgets");
-            var packages = new List<WidgetPackage>();
+            var folder = Path.Combine(project.ProjectDir, "widgets");
+            var read = new List<WidgetPackage>();
             foreach (var file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.mpk").Order() : Enumerable.Empty<string>())
             {
                 try
                 {
-                    packages.Add(WidgetPackage.Read(file));
+                    read.Add(WidgetPackage.Read(file));
                 }
                 catch (InvalidDataException)
                 {
                     // An unreadable package provides no widgets: the widgets that use it count as missing.
                 }
             }
-            Packages = packages;
+            packages = read;
         }
 
         public CustomWidgetType FindWidgetType(string widgetId) =>
-            Packages.SelectMany(p => p.Widgets).FirstOrDefault(w => w.WidgetId == widgetId);
-
-        public CustomWidgetType FindWidgetType(IProject project, string widgetId)
-        {
-            if (projectDir != project.ProjectDir)
-                RefreshPackages(project);
-            return FindWidgetType(widgetId);
-        }
+            packages.SelectMany(p => p.Widgets).FirstOrDefault(w => w.WidgetId == widgetId);
     }
 }

@@ -2,5 +2,5 @@
 // e.g. a dependency whose jar cannot be resolved.
 namespace Zenranix.Modeler.Core.Jdm
 {
-    public class DependencySynchronizationException(string message, Exception innerException = null) : Exception(message, innerException);
+    public class DependencySynchronizationException(string message) : Exception(message);
 }

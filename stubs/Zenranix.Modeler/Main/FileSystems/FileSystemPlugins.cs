@@ -12,7 +12,6 @@ namespace Zenranix.Modeler.Main.FileSystems
     [Flags]
     public enum SynchronizeMode
     {
-        None = 0,
         Auto = 1,
         Cached = 2,
         Export = 4,

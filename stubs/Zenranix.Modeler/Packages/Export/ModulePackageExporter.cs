@@ -53,9 +53,7 @@ namespace Zenranix.Modeler.Packages.Export
             }
             var units = new StorageUnit[] { project }.Concat(((StorageUnit)module).GetAllStorageObjects<StorageUnit>())
                 .Distinct().Select(u => u.ToRecord()).ToList();
-            var format = project.Format == DatabaseFormat.Unknown ? DatabaseFormat.Default : project.Format;
-            packager.WritePackage(packageFilePath, manifest, project.ProjectDir,
-                new Storage.Metadata { ProductVersion = project.ProductVersion, FormatVersion = format }, units, progressInfo);
+            packager.WritePackage(packageFilePath, manifest, project.ProjectDir, project.Metadata, units, progressInfo);
         }
     }
 }

@@ -107,9 +107,9 @@ namespace Zenranix.Modeler.Storage.Mpr
     [Service]
     public class MprRepository : IMprRepository
     {
-        private readonly IFileSystem fileSystem;
+        private readonly FileSystem fileSystem;
 
-        public MprRepository(IFileSystem fileSystem)
+        public MprRepository(FileSystem fileSystem)
         {
             this.fileSystem = fileSystem;
         }
@@ -123,7 +123,7 @@ namespace Zenranix.Modeler.Storage.Mpr
         public void CreateMpr(string mprFilePath, Metadata metadata, IEnumerable<MprUnit> units)
         {
             var records = units.Select(u => u.ToRecord()).ToList();
-            MprFile.Create(((FileSystem)fileSystem).Allowed(mprFilePath), metadata, records);
+            MprFile.Create(fileSystem.Allowed(mprFilePath), metadata, records);
         }
     }
 }

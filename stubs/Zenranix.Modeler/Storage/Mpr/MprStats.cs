@@ -3,6 +3,7 @@
 // the big-blob threshold, and string values that reach the big-string threshold, per object type and property.
 using System.Text;
 using Newtonsoft.Json;
+using Zenranix.Modeler.DiffLib;
 
 namespace Zenranix.Modeler.Storage.Mpr
 {
@@ -18,7 +19,7 @@ namespace Zenranix.Modeler.Storage.Mpr
 
         public MprStats CalculateStats(MprInfo mpr, StatsOptions options)
         {
-            var units = mpr.Units.Values.Where(u => u.Contents != null)
+            var units = mpr.Units.Values
                 .Select(u => (Unit: u, Bytes: (long)Encoding.UTF8.GetByteCount(u.Contents.ToJson().ToString(Formatting.None))))
                 .ToList();
             var strings = new List<(string Name, long Bytes)>();
@@ -33,7 +34,7 @@ namespace Zenranix.Modeler.Storage.Mpr
                     .Select(g => new StatsDetail(g.Key, g.Sum(u => u.Bytes), g.Count()))
                     .OrderByDescending(d => d.TotalBytes).ToList()),
                 new StatsCategory($"Units of {options.BigBlobThreshold:N0} bytes or more", units.Where(u => u.Bytes >= options.BigBlobThreshold)
-                    .Select(u => new StatsDetail($"{u.Unit.Contents.Type} {UnitName(u.Unit)}", u.Bytes))
+                    .Select(u => new StatsDetail($"{u.Unit.Contents.Type} {DifferencesRendererPipeline.Name(u.Unit.Contents) ?? u.Unit.UnitID.ToString()}", u.Bytes))
                     .OrderByDescending(d => d.TotalBytes).ToList()),
                 new StatsCategory($"String values of {options.BigStringThreshold:N0} bytes or more", strings.GroupBy(s => s.Name)
                     .Select(g => new StatsDetail(g.Key, g.Sum(s => s.Bytes), g.Count()))
@@ -41,9 +42,6 @@ namespace Zenranix.Modeler.Storage.Mpr
             };
             return this;
         }
-
-        private static string UnitName(MprUnit unit) =>
-            unit.Contents.Properties.FirstOrDefault(p => p.Name == "Name")?.Value as string ?? unit.UnitID.ToString();
 
         private static void CollectStrings(object value, int threshold, List<(string Name, long Bytes)> found, string owner = null, string property = null)
         {
@@ -55,8 +53,8 @@ namespace Zenranix.Modeler.Storage.Mpr
                         CollectStrings(p.Value, threshold, found, obj.Type, p.Name);
                     }
                     break;
-                case string text when Encoding.UTF8.GetByteCount(text) >= threshold:
-                    found.Add(($"{owner}.{property}", Encoding.UTF8.GetByteCount(text)));
+                case string text when Encoding.UTF8.GetByteCount(text) is var bytes && bytes >= threshold:
+                    found.Add(($"{owner}.{property}", bytes));
                     break;
                 case IEnumerable<object> list:
                     foreach (var item in list)

@@ -11,9 +11,8 @@ namespace Zenranix.Modeler.Utility.Progress
         Done
     }
 
-    public class Step(LocalizableString title, bool isFinalize, Action<IProgressInfo> action)
+    public class Step(bool isFinalize, Action<IProgressInfo> action)
     {
-        public LocalizableString Title { get; } = title;
         public bool IsFinalize { get; } = isFinalize;
         public StepState State { get; set; }
 
@@ -29,18 +28,20 @@ namespace Zenranix.Modeler.Utility.Progress
         void AddFinalizeStep(LocalizableString title, bool cancelable, Action<IProgressInfo> action);
     }
 
-    public class Process(LocalizableString title, bool cancelable = false) : IProcess
+    public class Process : IProcess
     {
         private readonly List<Step> steps = [];
 
-        public LocalizableString Title { get; } = title;
-        public bool Cancelable { get; } = cancelable;
+        /// <summary>The title and cancelability are for Studio Pro's progress dialog; the console runners show neither.</summary>
+        public Process(LocalizableString title, bool cancelable = false)
+        {
+        }
 
         public IEnumerable<Step> Steps => steps.Where(s => !s.IsFinalize).Concat(steps.Where(s => s.IsFinalize));
 
-        public void AddStep(LocalizableString title, bool cancelable, Action<IProgressInfo> action) => steps.Add(new Step(title, false, action));
+        public void AddStep(LocalizableString title, bool cancelable, Action<IProgressInfo> action) => steps.Add(new Step(false, action));
 
-        public void AddFinalizeStep(LocalizableString title, bool cancelable, Action<IProgressInfo> action) => steps.Add(new Step(title, true, action));
+        public void AddFinalizeStep(LocalizableString title, bool cancelable, Action<IProgressInfo> action) => steps.Add(new Step(true, action));
     }
 
     public interface IProcessFactory

@@ -30,16 +30,3 @@ namespace Zenranix.Modeler.Utility.Threading
         }
     }
 }
-
-namespace Zenranix.Modeler.Utility
-{
-    public static class EnumerableExtensions
-    {
-        /// <summary>The only item, or default when there is none or more than one.</summary>
-        public static T SingleOrDefaultSafe<T>(this IEnumerable<T> source)
-        {
-            var items = source.Take(2).ToList();
-            return items.Count == 1 ? items[0] : default;
-        }
-    }
-}
