@@ -113,7 +113,7 @@ public class DiffMergeTests
     public void GitMergeDriverMergesAppsOnTwoBranches()
     {
         using var app = App();
-        File.WriteAllText(Path.Combine(app.Dir, ".gitattributes"), "*.mpr merge=mx\n");
+        File.WriteAllText(Path.Combine(app.Dir, ".gitattributes"), "*.mpr merge=mx\n*.mxunit binary\n");
         Git(app, "init", "-q", "-b", "main");
         Git(app, "add", "-A");
         Git(app, "commit", "-q", "-m", "base");

@@ -55,6 +55,9 @@ public class PackagesTests
     public void ApplyMprFormatSwitchesStorageAndKeepsEveryUnit()
     {
         using var app = TestApp.Create();
+        var module = app.Unit("Projects$Module", "MyFirstModule");
+        module["Documentation"] = "2024-03-05T10:00:00+05:30";
+        app.Save(module);
         var before = Dump(app);
 
         Assert.Equal(0, app.Mx("apply-mpr-format-v1", app.Mpr).ExitCode);
@@ -65,6 +68,7 @@ public class PackagesTests
         Assert.Equal(0, app.Mx("apply-mpr-format-v2", app.Mpr).ExitCode);
         Assert.Equal(DatabaseFormat.V2, MprFile.ReadMetadata(app.Mpr).FormatVersion);
         Assert.Equal(before, Dump(app));
+        Assert.Contains("\"Documentation\":\"2024-03-05T10:00:00+05:30\"", before);
     }
 
     [Fact]

@@ -130,8 +130,9 @@ public class SettingsTests
         var names = Dump(app).Where(u => (string)u["$Type"] == "Projects$Module").Select(u => (string)u["Name"]);
         Assert.Equal(new[] { "MyFirstModule", "System" }, names.Order());
         Assert.DoesNotContain(Dump(app, "--exclude-system-module"), u => (string)u["Name"] == "System");
-        var settings = Assert.Single(Dump(app, "--module-names", "MyFirstModule", "--unit-type", "Projects$ModuleSettings"));
-        Assert.Equal(("ModuleSettings", "Source"), ((string)settings["$ContainmentName"], (string)settings["ExportLevel"]));
+        app.AddDocument("Microflows$Microflow", "ACT_Go");
+        var units = Dump(app, "--module-names", "MyFirstModule", "--unit-type", "DomainModels$DomainModel,Microflows$Microflow");
+        Assert.Equal(new[] { "Documents Microflows$Microflow", "DomainModel DomainModels$DomainModel" }, units.Select(u => $"{u["$ContainmentName"]} {u["$Type"]}").Order());
         Assert.Equal(0, app.Mx("dump-mpr", "App.mpr", "--output-file", "out.json").ExitCode);
         Assert.Equal(Dump(app).Count, ((JArray)JObject.Parse(File.ReadAllText(Path.Combine(app.Dir, "out.json")))["units"]).Count);
     }

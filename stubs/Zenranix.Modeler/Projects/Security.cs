@@ -1,5 +1,6 @@
 // Stand-in for Zenranix Studio Pro's modeler: the app's security settings (Zenranix.Modeler.Projects.Security):
-// Security$ProjectSecurity (project → ProjectDocuments) with SecurityLevel and UserRoles [{Name, ModuleRoles ["Module.Role"]}].
+// Security$ProjectSecurity (project → ProjectDocuments) with SecurityLevel and UserRoles [{Name, ModuleRoles ["Module.Role"]}],
+// and Security$ModuleSecurity (module → ModuleSecurity) with ModuleRoles [{Name}].
 using Zenranix.Modeler.Core;
 using Zenranix.Modeler.Projects.Security;
 using Zenranix.Modeler.Storage;
@@ -17,6 +18,11 @@ namespace Zenranix.Modeler.Projects.Security
     public class ProjectSecurity : StorageUnit
     {
         public SecurityLevel SecurityLevel => Get<SecurityLevel>("SecurityLevel");
+    }
+
+    [StorageType("Security$ModuleSecurity")]
+    public class ModuleSecurity : StorageUnit
+    {
     }
 }
 

@@ -77,7 +77,7 @@ namespace Zenranix.Modeler.Storage
                     var json = format == DatabaseFormat.V1
                         ? Encoding.UTF8.GetString((byte[])reader.GetValue(4))
                         : File.ReadAllText(UnitFilePath(path, unit.UnitID), Encoding.UTF8);
-                    unit.Contents = JObject.Parse(json);
+                    unit.Contents = JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                 }
                 units.Add(unit);
             }
