@@ -6,6 +6,8 @@ using Newtonsoft.Json.Linq;
 using Zenranix.Common;
 using Zenranix.Modeler.Common;
 using Zenranix.Modeler.Core;
+using Zenranix.Modeler.DomainModels;
+using Zenranix.Modeler.Microflows;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.ProjectUserSettings;
 using Zenranix.Modeler.Storage;
@@ -187,13 +189,13 @@ namespace Zenranix.Modeler.MxAssist.BestPracticeBot.Interfaces
                 .ToList());
 
         private static IEnumerable<BestPracticeBotRecommendation> CalculatedAttributes(BestPracticeBotContext context) =>
-            context.Objects.Where(o => o.Data["Value"] is JValue { Value: "Calculated" } && o.Unit.TypeName == "DomainModels$DomainModel")
+            context.Objects.Where(o => o.Data["Value"] is JValue { Value: "Calculated" } && o.Unit is DomainModel)
                 .Select(a => new BestPracticeBotRecommendation("MXP001", BestPracticeCategory.Performance,
                     $"Attribute '{a.Container.Get<string>("Name")}.{a.Get<string>("Name")}' is calculated each time its object is retrieved.", new DocumentLocation(a)));
 
         private static IEnumerable<BestPracticeBotRecommendation> UnprefixedMicroflows(BestPracticeBotContext context) =>
             context.Objects.OfType<StorageUnit>()
-                .Where(u => u.TypeName == "Microflows$Microflow" && u.ContainmentName == "Documents")
+                .Where(u => u is Microflow && u.ContainmentName == "Documents")
                 .Select(u => new ModuleDocument(u))
                 .Where(m => !MicroflowPrefixes.Any(p => m.Name?.StartsWith(p) ?? false))
                 .Select(m => new BestPracticeBotRecommendation("MXM001", BestPracticeCategory.Maintainability,

@@ -128,7 +128,7 @@ namespace Zenranix.Modeler.Projects
                 var module = Create<Module>();
                 module.Name = "System";
                 systemProject.AddUnit(module, systemProject, "Modules");
-                var domainModel = Create<StorageUnit>("DomainModels$DomainModel");
+                var domainModel = Create<DomainModels.DomainModel>();
                 foreach (var entityName in new[] { "User", "FileDocument" })
                 {
                     var entity = Create<StorageObject>("DomainModels$Entity");

@@ -3,6 +3,7 @@
 // custom widgets use (<nativeDependency name version/> in the widget XML) and of its JavaScript actions
 // (JavaScriptActions$JavaScriptAction NativeDependencies [{Name, Version}]), with what keeps them from being collected.
 using Zenranix.Modeler.Core;
+using Zenranix.Modeler.JavaScriptActions;
 using Zenranix.Modeler.JavaScriptActions.CallActions;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
@@ -72,7 +73,7 @@ namespace Zenranix.Modeler.WebUI.Export.Native
             var widgets = units.SelectMany(u => u.GetChildObjects().SelectMany(c => c.GetAllStorageObjects<CustomWidget>()))
                 .Select(w => (Widget: w, Type: packageManager.FindWidgetType(w.Type.WidgetId)))
                 .ToList();
-            var actions = units.Where(u => u.TypeName == "JavaScriptActions$JavaScriptAction").ToList();
+            var actions = units.OfType<JavaScriptAction>().ToList();
             var actionIds = actions.Select(a => $"{a.GetModule()?.Name}.{a.Get<string>("Name")}").ToHashSet();
             var calls = units.SelectMany(u => u.GetChildObjects().SelectMany(c => c.GetAllStorageObjects<JavaScriptActionCallAction>()));
 

@@ -5,6 +5,8 @@
 using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
 using Zenranix.Modeler.Core;
+using Zenranix.Modeler.Microflows;
+using Zenranix.Modeler.Pages;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
@@ -122,7 +124,7 @@ namespace Zenranix.Modeler.WebUI.SecurityOverview
             var table = new ReportTable("DocumentAccess", new[] { "Module", "Document", "Type", "AllowedModuleRoles" }, new List<object[]>());
             foreach (var module in Modules)
             {
-                foreach (var document in module.GetDocuments(true, true).Where(d => d.Unit.TypeName is "Pages$Page" or "Microflows$Microflow"))
+                foreach (var document in module.GetDocuments(true, true).Where(d => d.Unit is Page or Microflow))
                 {
                     table.Rows.Add(new object[]
                     {
