@@ -183,5 +183,11 @@ public class ModulesTests
         Assert.Contains("modules/Shop.mxmodule", entries);
         Assert.Contains("resources/readme.txt", entries);
         Assert.DoesNotContain("javasource/Shop/actions/JA_Pay.java", entries);
+
+        File.Delete(Path.Combine(app.Dir, "javasource/Shop/actions/JA_Pay.java"));
+        result = app.Mx("create-solution-package", app.Mpr, "-d", "missing");
+        Assert.Equal(4, result.ExitCode);
+        Assert.Contains("missing their source files", result.Out);
+        Assert.False(File.Exists(Path.Combine(app.Dir, "missing", "App.mxsolution")));
     }
 }

@@ -111,7 +111,7 @@ public class WidgetsTests
         var (exitCode, output, _) = app.Mx("export-security-overview", "-t", "json", "App.mpr");
 
         Assert.Equal(0, exitCode);
-        var json = JObject.Parse(output[output.IndexOf('{')..]);
+        var json = JObject.Parse(output);
         Assert.Equal("[{\"Module\":\"MyFirstModule\",\"Entity\":\"Order\",\"ModuleRole\":\"MyFirstModule.User\",\"Create\":true,\"Delete\":false,\"Read\":[\"Number\"],\"Write\":[\"Number\"]},"
             + "{\"Module\":\"MyFirstModule\",\"Entity\":\"Order\",\"ModuleRole\":\"MyFirstModule.Admin\",\"Create\":false,\"Delete\":false,\"Read\":[],\"Write\":[]}]",
             json["EntityAccess"]!.ToString(Newtonsoft.Json.Formatting.None));

@@ -55,7 +55,7 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
                 return 200;
             }
             
-            Console.WriteLine("Generating security export to " + (isTargetingConsole ? "console" : filePathToOutput) + ".");
+            Console.Error.WriteLine("Generating security export to " + (isTargetingConsole ? "console" : filePathToOutput) + ".");
 
             IExportFormat exportFormat = options.ExportFormat switch
             {

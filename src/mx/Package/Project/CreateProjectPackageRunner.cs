@@ -35,10 +35,15 @@ public class CreateProjectPackageRunner(
                     ? DataSnapshotType.ProjectSnapshot
                     : DataSnapshotType.NoSnapshot;
 
-                fileSystem.WithAllowedPath(
+                var result = fileSystem.WithAllowedPath(
                     project.ProjectDir,
                     () => projectPackageExporter.Export(project, packageFilePath, dataSnapshotType)
                 );
+                if (result.Failed)
+                {
+                    terminal.WriteLine(result.ErrorMessage);
+                    return PackageExporterResultCodes.UNKNOWN_EXPORT_ERROR;
+                }
 
                 terminal.WriteLine("Done.");
                 return 0;

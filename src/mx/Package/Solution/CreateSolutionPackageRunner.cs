@@ -33,7 +33,7 @@ public class CreateSolutionPackageRunner(
                     ? DataSnapshotType.ProjectSnapshot
                     : DataSnapshotType.NoSnapshot;
 
-                fileSystem.WithAllowedPath(
+                var result = fileSystem.WithAllowedPath(
                     project.ProjectDir,
                     () =>
                         solutionPackageExporter.Export(
@@ -43,6 +43,11 @@ public class CreateSolutionPackageRunner(
                             isHeadless: true
                         )
                 );
+                if (result.Failed)
+                {
+                    terminal.WriteLine(result.ErrorMessage);
+                    return PackageExporterResultCodes.UNKNOWN_EXPORT_ERROR;
+                }
 
                 terminal.WriteLine("Done.");
                 return 0;
