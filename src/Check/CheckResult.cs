@@ -43,7 +43,7 @@ namespace Zenranix.MelroDex.Check
         public bool HasDeprecations => Deprecations.Any();
 
         [JsonIgnore]
-        public bool HasPerformanceRecommendations { get; set; }
+        public bool HasBestPracticeRecommendations { get; set; }
         
         [JsonProperty("performance")]
         public BestPracticeCheckResult BestPracticeResult { get; set; }

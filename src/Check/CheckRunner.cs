@@ -81,7 +81,7 @@ namespace Zenranix.MelroDex.Check
                 code |= CheckExitCode.WARNINGS;
             if (result.HasDeprecations)
                 code |= CheckExitCode.DEPRECATIONS;
-            if (result.HasPerformanceRecommendations)
+            if (result.HasBestPracticeRecommendations)
                 code |= CheckExitCode.BEST_PRACTICE;
             return (int)code;
         }
@@ -163,7 +163,7 @@ namespace Zenranix.MelroDex.Check
         {
             if (!result.HasErrors)
             {
-                result.HasPerformanceRecommendations = bestPracticeBotRunner.Run(project, categoryFilter, out var bpResult) == AnalysisResultCodes.RECOMMENDATIONS_FOUND;
+                result.HasBestPracticeRecommendations = bestPracticeBotRunner.Run(project, categoryFilter, out var bpResult) == AnalysisResultCodes.RECOMMENDATIONS_FOUND;
                 result.BestPracticeResult = bpResult;
             }
         }

@@ -99,7 +99,7 @@ namespace Zenranix.MelroDex.Diff
                 var differ = new Differ(baseMpr, mineMpr);
                 List<DiffItem> diff = differ.Diff();
 
-                MprDiff result_diff = new(options.FilePathBase, options.FilePathMine);
+                MprDiff mprDiff = new(options.FilePathBase, options.FilePathMine);
                 foreach (DiffItem item in diff)
                 {
                     switch (item.Type)
@@ -111,7 +111,7 @@ namespace Zenranix.MelroDex.Diff
                                 ContainerId = mprUnit.ContainerID,
                                 ContainmentName = mprUnit.ContainmentName
                             };
-                            result_diff.UnitDifferences.Add(addedDiff);
+                            mprDiff.UnitDifferences.Add(addedDiff);
                             break;
                         case DiffItemType.Moved:
                             var mineUnit = mineMpr.Units[item.UnitID];
@@ -123,10 +123,10 @@ namespace Zenranix.MelroDex.Diff
                                 ContainmentName = mineUnit.ContainmentName,
                                 ContainerId = mineUnit.ContainerID
                             };
-                            result_diff.UnitDifferences.Add(movedDiff);
+                            mprDiff.UnitDifferences.Add(movedDiff);
                             break;
                         case DiffItemType.Changed:
-                            result_diff.UnitDifferences.Add(HandleChange(baseMpr, mineMpr, item));
+                            mprDiff.UnitDifferences.Add(HandleChange(baseMpr, mineMpr, item));
                             break;
                         case DiffItemType.Deleted:
                             var deletedUnit = baseMpr.Units[item.UnitID];
@@ -135,7 +135,7 @@ namespace Zenranix.MelroDex.Diff
                                 ContainerId = deletedUnit.ContainerID,
                                 ContainmentName = deletedUnit.ContainmentName
                             };
-                            result_diff.UnitDifferences.Add(deletedDiff);
+                            mprDiff.UnitDifferences.Add(deletedDiff);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -143,7 +143,7 @@ namespace Zenranix.MelroDex.Diff
                 }
 
                 _terminal.WriteLine("Writing diff to " + options.FilePathOutput, StdStream.StdOut);
-                string diffOutput = JsonConvert.SerializeObject(result_diff);
+                string diffOutput = JsonConvert.SerializeObject(mprDiff);
 
                 if (string.IsNullOrWhiteSpace(options.FilePathOutput))
                 {
@@ -179,7 +179,7 @@ namespace Zenranix.MelroDex.Diff
             var comparisonUnit = ToStorageUnit(mineMpr.Units[mineUnit.ContainerID], mineMpr.Units);
 
             var renderer = new DifferencesRenderer(this.differencesRendererPipeline, baseUnit, mineUnit, comparisonUnit);
-            var statusItems = renderer.GetModificationRows();
+            var modificationRows = renderer.GetModificationRows();
 
             var changedDiff = new UnitChangedDiff(mineUnit.Contents.Type, unitDiffItem.UnitID)
             {
@@ -187,7 +187,7 @@ namespace Zenranix.MelroDex.Diff
                 ContainmentName = mineUnit.ContainmentName
             };
 
-            foreach (ModificationRow modificationRow in statusItems)
+            foreach (ModificationRow modificationRow in modificationRows)
             {
                 var changeDetails = new UnitChangeDetails
                 {

@@ -155,9 +155,9 @@ namespace Zenranix.MelroDex.ExportJson
             {
                 using var writer = new StringWriter();
                 writer.Write(sdkWriter.Write(ModelDependency.Full(unit)));
-                var queryDoc = writer.ToString();
+                var unitJson = writer.ToString();
                 var sep = firstRun ? "" : ",";
-                Write(sep + queryDoc);
+                Write(sep + unitJson);
                 firstRun = false;
             }
             Write("]}");

@@ -12,15 +12,15 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
     [Modeler.Utility.Service]
     public class ExportSecurityOverviewRunner : IExportSecurityOverviewRunner
     {
-        private Translation.IOutput fs;
-        private Convert.IMprHandler ft;
-        private IFileSystem fu;
+        private Translation.IOutput output;
+        private Convert.IMprHandler mprHandler;
+        private IFileSystem fileSystem;
 
         public ExportSecurityOverviewRunner(Translation.IOutput output, Convert.IMprHandler mprHandler, IFileSystem fileSystem)
         {
-            this.fs = output;
-            this.ft = mprHandler;
-            this.fu = fileSystem;
+            this.output = output;
+            this.mprHandler = mprHandler;
+            this.fileSystem = fileSystem;
         }
 
         public int Run(ExportSecurityOverviewOptions options)
@@ -28,30 +28,30 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
             bool isTargetingConsole = string.IsNullOrEmpty(options.OutputFilePath);
             if (isTargetingConsole && options.ExportFormat == ExportFormatEnum.xlsx)
             {
-                this.fs.Error("'--output-file' has to be specified when exporting to 'xlsx'.");
+                this.output.Error("'--output-file' has to be specified when exporting to 'xlsx'.");
                 return 200;
             }
             
             string filePathToMpr = Path.GetFullPath(options.FilePathToMpr);
-            this.fu.AddAllowedPath(filePathToMpr);
+            this.fileSystem.AddAllowedPath(filePathToMpr);
             string filePathToOutput = "";
             if (!isTargetingConsole)
             {
                 filePathToOutput = Path.GetFullPath(options.OutputFilePath);
-                this.fu.AddAllowedPath(filePathToOutput);
+                this.fileSystem.AddAllowedPath(filePathToOutput);
             }
 
-            Result<IProject> project = this.ft.TryLoadMpr(filePathToMpr, true);
-            if (project.Failed)
+            Result<IProject> loadResult = this.mprHandler.TryLoadMpr(filePathToMpr, true);
+            if (loadResult.Failed)
             {
-                this.fs.Error("Could not load the App '" + filePathToMpr + "'.");
-                this.fs.Error(project.ErrorMessage);
+                this.output.Error("Could not load the App '" + filePathToMpr + "'.");
+                this.output.Error(loadResult.ErrorMessage);
                 return 400;
             }
-            IProject value = project.Value;
-            if (value.Security.SecurityLevel != Modeler.Projects.Security.SecurityLevel.Production)
+            IProject project = loadResult.Value;
+            if (project.Security.SecurityLevel != Modeler.Projects.Security.SecurityLevel.Production)
             {
-                this.fs.Error("Security can only be exported for project that have their security level set to 'Production'.");
+                this.output.Error("Security can only be exported for project that have their security level set to 'Production'.");
                 return 200;
             }
             
@@ -68,7 +68,7 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
                     ? AppStoreModuleFilter.IncludeOnlyCustomModules
                     : AppStoreModuleFilter.IncludeAllModules;
             
-            SecurityReportExport securityReportExport = new SecurityReportExport((IDialogs) null, new SecurityReportService(value, appStoreModuleFilter), exportFormat);
+            SecurityReportExport securityReportExport = new SecurityReportExport((IDialogs) null, new SecurityReportService(project, appStoreModuleFilter), exportFormat);
             ConsoleProgressInfo consoleProgressInfo = new ConsoleProgressInfo(new Terminal());
             securityReportExport.ExportEntityAccessData(consoleProgressInfo);
             securityReportExport.ExportDocumentAccessData(consoleProgressInfo);

@@ -54,12 +54,12 @@ public class MprsMerger : IMprsMerger
     private void ReportConflicts(IEnumerable<MergeItem> items, MergeSpecificFilePaths mprFilePaths, IProgressInfo progressInfo)
     {
         var baseMpr = mprRepository.LoadMpr(mprFilePaths.BaseFilePath, null, true);
-        var headMpr = mprRepository.LoadMpr(mprFilePaths.TheirsFilePath, null, true);
+        var theirsMpr = mprRepository.LoadMpr(mprFilePaths.TheirsFilePath, null, true);
         var mineMpr = mprRepository.LoadMpr(mprFilePaths.MineFilePath, null, true);
 
         var json = JsonConvert.SerializeObject(items.Select(item =>
         {
-            var (namingProperty, containerName, moduleName) = GetUnitNames(item.UnitID, baseMpr, headMpr, mineMpr);
+            var (namingProperty, containerName, moduleName) = GetUnitNames(item.UnitID, baseMpr, theirsMpr, mineMpr);
             var conflictDetails = GetConflictDetails(item.UnitID, mineMpr);
             return new MergeItemInfo(item, namingProperty, containerName, conflictDetails, moduleName);
         }));
@@ -82,10 +82,10 @@ public class MprsMerger : IMprsMerger
         return ConflictResolutionDetails.ManualResolutionRequired;
     }
 
-    private static (string? NameProperty, string ContainerName, string ModuleName) GetUnitNames(Guid unitId, MprInfo baseMpr, MprInfo headMpr, MprInfo mineMpr)
+    private static (string? NameProperty, string ContainerName, string ModuleName) GetUnitNames(Guid unitId, MprInfo baseMpr, MprInfo theirsMpr, MprInfo mineMpr)
     {
         return GetUnitNames(unitId, mineMpr)
-               ?? GetUnitNames(unitId, headMpr)
+               ?? GetUnitNames(unitId, theirsMpr)
                ?? GetUnitNames(unitId, baseMpr)
                ?? (NameProperty: $"Unit {unitId}", ContainerName: "Unknown containment", ModuleName: "Unknown module");
 

@@ -17,22 +17,22 @@ namespace Zenranix.MelroDex.Merge
             this.databaseManager = databaseManager;
         }
 
-        public Result CheckVersion(string mineProjectPath, string theirsProjectPath)
+        public Result CheckVersion(string baseProjectPath, string mineProjectPath)
         {
+            var baseVersion = GetVersion(baseProjectPath);
+            var baseVersionCheckResult = modelerVersionProvider.CheckProjectVersion(baseVersion);
+
+            if (baseVersionCheckResult.Failed)
+            {
+                return baseVersionCheckResult;
+            }
+
             var mineVersion = GetVersion(mineProjectPath);
             var mineVersionCheckResult = modelerVersionProvider.CheckProjectVersion(mineVersion);
 
             if (mineVersionCheckResult.Failed)
             {
                 return mineVersionCheckResult;
-            }
-
-            var theirsVersion = GetVersion(theirsProjectPath);
-            var theirsVersionCheckResult = modelerVersionProvider.CheckProjectVersion(theirsVersion);
-
-            if (theirsVersionCheckResult.Failed)
-            {
-                return theirsVersionCheckResult;
             }
 
             return Result.Success();

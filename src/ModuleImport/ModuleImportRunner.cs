@@ -105,9 +105,9 @@ namespace Zenranix.MelroDex.ModuleImport
                 moduleImportContext.ZipFile = packageImporter.ReadZipFile(fullPathToMpk);
                 moduleImportContext.ModulePackage =
                     modelerPackageImporter.ReadPackageXml(moduleImportContext.ZipFile, PackageType.Mpk);
-                var project1 = modelerPackageImporter.LoadProject(moduleImportContext.ZipFile,
+                var packageProject = modelerPackageImporter.LoadProject(moduleImportContext.ZipFile,
                     moduleImportContext.ModulePackage.ProjectFilePath);
-                moduleImportContext.Module = project1.GetModules(ModuleTypeFilter.UserOnly,
+                moduleImportContext.Module = packageProject.GetModules(ModuleTypeFilter.UserOnly,
                         AppStoreModuleFilter.IncludeAppStoreModules)
                     .SingleOrDefault(m =>
                         m.Name.Equals(moduleImportContext.ModulePackage.ModuleName,

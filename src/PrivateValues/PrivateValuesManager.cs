@@ -42,8 +42,8 @@ internal class PrivateValuesManager : IPrivateValuesManager
                     (versionSettings, fileSecrets) => new { versionSettings, fileSecrets }
                 )
                 .SelectMany(
-                    @t => @t.fileSecrets.Value.Keys,
-                    (@t, key) => new PrivateValue(@t.fileSecrets.Key, @t.versionSettings.Item1, key)
+                    versionAndFileSecrets => versionAndFileSecrets.fileSecrets.Value.Keys,
+                    (versionAndFileSecrets, key) => new PrivateValue(versionAndFileSecrets.fileSecrets.Key, versionAndFileSecrets.versionSettings.Item1, key)
                 );
     }
 
@@ -58,11 +58,11 @@ internal class PrivateValuesManager : IPrivateValuesManager
             if (settingsForVersions.TryGetValue(group.Key, out var modelerSettings))
             {
                 var secretsByFilePath = modelerSettings.GetSecretsByFilePath;
-                foreach (var pair in group)
+                foreach (var privateValue in group)
                 {
-                    if (secretsByFilePath.TryGetValue(pair.Path, out var secrets))
+                    if (secretsByFilePath.TryGetValue(privateValue.Path, out var secrets))
                     {
-                        if (secrets?.Remove(pair.Key) == true)
+                        if (secrets?.Remove(privateValue.Key) == true)
                         {
                             count++;
                         }

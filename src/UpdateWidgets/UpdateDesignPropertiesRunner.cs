@@ -41,7 +41,7 @@ internal class DesignPropertiesRenamerRunner : IRenameDesignPropertiesRunner
 
         var documentsWithChanges = new HashSet<IDocument>();
 
-        int totalNumberofDesignPorpertiesRenamed = 0;
+        int totalNumberOfDesignPropertiesRenamed = 0;
         foreach (var appearance in project.GetAllStorageObjects<Appearance>())
         {
             if (appearance.DesignProperties.Any())
@@ -52,14 +52,14 @@ internal class DesignPropertiesRenamerRunner : IRenameDesignPropertiesRunner
                     if(renamers.Any())
                     {
                         designPropertiesRenamer.UpdateAllRenamedDesignProperties(renamers);
-                        totalNumberofDesignPorpertiesRenamed = totalNumberofDesignPorpertiesRenamed + renamers.Count;
+                        totalNumberOfDesignPropertiesRenamed = totalNumberOfDesignPropertiesRenamed + renamers.Count;
                         documentsWithChanges.Add(appearance.GetDocument());
                     }
                 }
             }
         }
         this.mprHandler.SaveMpr(project, options.Project, DatabaseFormat.Default);
-        terminal.WriteLine($"Renamed {totalNumberofDesignPorpertiesRenamed} Design Properties across {documentsWithChanges.Count} documents.");
+        terminal.WriteLine($"Renamed {totalNumberOfDesignPropertiesRenamed} Design Properties across {documentsWithChanges.Count} documents.");
         return 0;
     }
 }

@@ -35,10 +35,10 @@ namespace Zenranix.MelroDex.UpdateWidgets
                 return 2;
             }
 
-            var result1 = ValidateVersion(options);
-            if (result1.Failed)
+            var validateProjectVersionResult = ValidateVersion(options);
+            if (validateProjectVersionResult.Failed)
             {
-                Console.Error.WriteLine(result1.ErrorMessage);
+                Console.Error.WriteLine(validateProjectVersionResult.ErrorMessage);
                 return 4;
             }
 

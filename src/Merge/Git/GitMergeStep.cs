@@ -50,10 +50,10 @@ namespace Zenranix.MelroDex.Merge.Git
             ReportMessage(progressInfo, "\tChecking mpr format version...");
             var (mineFormat, baseFormat, theirsFormat) = GetDatabaseFormats(options);
 
-			bool v1 = mineFormat == DatabaseFormat.V1 && theirsFormat == DatabaseFormat.V1 && baseFormat == DatabaseFormat.V1;
+			bool allV1 = mineFormat == DatabaseFormat.V1 && theirsFormat == DatabaseFormat.V1 && baseFormat == DatabaseFormat.V1;
             ReportMessage(progressInfo, TAB_COMPLETE);
 			
-			if (v1) return DoOnlyV1Merge(options, progressInfo);
+			if (allV1) return DoOnlyV1Merge(options, progressInfo);
 
 			if (mineFormat == DatabaseFormat.V2 && theirsFormat == DatabaseFormat.V2)
 			{

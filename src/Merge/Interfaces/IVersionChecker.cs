@@ -6,6 +6,6 @@ namespace Zenranix.MelroDex.Merge.Interfaces
 {
     public interface IVersionChecker
     {
-        Result CheckVersion(string mineProjectPath, string theirsProjectPath);
+        Result CheckVersion(string baseProjectPath, string mineProjectPath);
     }
 }

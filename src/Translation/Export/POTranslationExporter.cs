@@ -18,24 +18,24 @@ internal class POTranslationExporter(IOutput output, IFileSystem fileSystem) : I
         string outputPath,
         bool force)
     {
-        var excitCodes = new HashSet<int>();
+        var exitCodes = new HashSet<int>();
         foreach (var languageCode in projectTexts.TranslatableLanguageCodes.Append(projectTexts.SourceLanguageCode))
         {
             var filePath = Path.Combine(outputPath, $"{project.Name}-{languageCode}.po");
             try
             {
                 var exitCode = GenerateFile(languageCode, force, filePath, projectTexts.OccurrencesWithSourceText);
-                excitCodes.Add(exitCode);
+                exitCodes.Add(exitCode);
             }
             catch (Exception e)
             {
                 output.Error($"Unexpected error generating file: '{filePath}' see details below.");
                 output.Info(e.Message);
                 output.Info(e.StackTrace);
-                excitCodes.Add(300);
+                exitCodes.Add(300);
             }
         }
-        return excitCodes.Count <= 0 ? 0 : ExitCodes.MxExitCodes.Get(excitCodes.ToArray());
+        return exitCodes.Count <= 0 ? 0 : ExitCodes.MxExitCodes.Get(exitCodes.ToArray());
     }
 
     private int GenerateFile(string languageCode, bool overwriteFile, string filePath, IEnumerable<TextOccurrence> occurrences)

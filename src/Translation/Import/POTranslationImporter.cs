@@ -114,8 +114,8 @@ internal class POTranslationImporter(IOutput output, IFileSystem fileSystem) : I
 
     private static bool IsSameLanguageCode(string firstLanguageCode, string otherLanguageCode)
     {
-        var otherCode = firstLanguageCode.Replace("-", "_");
-        var firstCode = otherLanguageCode.Replace("-", "_");
-        return firstCode.Equals(otherCode, StringComparison.Ordinal);
+        var firstCode = firstLanguageCode.Replace("-", "_");
+        var otherCode = otherLanguageCode.Replace("-", "_");
+        return otherCode.Equals(firstCode, StringComparison.Ordinal);
     }
 }
