@@ -18,13 +18,13 @@ namespace Zenranix.MelroDex
         public static void AddProjectDirAsAllowedPath(IProject project)
         {
             string dir = project == null ? null : ObjectUtil.ThrowIfNull(project.ProjectDir);
-            ((IHasWhitelist)fileSystem).AddAllowedPath(dir);
+            fileSystem.AddAllowedPath(dir);
         }
 
         public static void AddProjectDirAsAllowedPath(string mprFilePath)
         {
             string dir = ObjectUtil.ThrowIfNull(Path.GetDirectoryName(Path.GetFullPath(mprFilePath)));
-            ((IHasWhitelist)fileSystem).AddAllowedPath(dir);
+            fileSystem.AddAllowedPath(dir);
         }
 
         public static Project LoadProject(string targetFile)
@@ -43,7 +43,7 @@ namespace Zenranix.MelroDex
             }
 
             var projectDir = ObjectUtil.ThrowIfNull(Path.GetDirectoryName(projectFilePath));
-            return ((IHasWhitelist)fileSystem).WithAllowedPath(projectDir, () => LoadAndConvertProject(projectFilePath));
+            return fileSystem.WithAllowedPath(projectDir, () => LoadAndConvertProject(projectFilePath));
         }
 
         public static string GetOutputFolder(string packageDir, IProject project)
@@ -98,7 +98,7 @@ namespace Zenranix.MelroDex
         private static void SaveModule(IProject project, IModule module)
         {
             string dir = ObjectUtil.ThrowIfNull(project.ProjectDir);
-            ((IHasWhitelist)fileSystem).WithAllowedPath(dir, () =>
+            fileSystem.WithAllowedPath(dir, () =>
             {
                 databaseManager.Do(project.FilePath, db =>
                 {

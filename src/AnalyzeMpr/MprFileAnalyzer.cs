@@ -27,8 +27,7 @@ namespace Zenranix.MelroDex.AnalyzeMpr
         {
             mprFilePath = Path.GetFullPath(mprFilePath);
             fileSystem.AddAllowedPath(Path.GetDirectoryName(mprFilePath));
-            var mprFileInfo = new FileInfo(mprFilePath);
-            Int64 mprFileSize = mprFileInfo.Length;
+            Int64 mprFileSize = new FileInfo(mprFilePath).Length;
 
             MprObject.UseTypeCache = false;
 

@@ -22,7 +22,7 @@ internal class FileSystemSynchronizer : IFileSystemSynchronizer
 
     public void SynchronizeFileSystem(IProject project)
     {
-        var process = new Process((LocalizableString)"Synchronize File System", true);
+        var process = new Process("Synchronize File System", true);
 
         this.fileSystemPluginRegistry.AddSynchronizeStep(process, () => project, SynchronizeMode.Export);
 

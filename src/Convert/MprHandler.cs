@@ -44,7 +44,7 @@ internal class MprHandler : IMprHandler
         var metadataRetrievalResult = this.metadataRetriever.RetrieveMetadata(mprFilePath);
         if (metadataRetrievalResult.Failed)
         {
-            throw new InvalidOperationException((string)metadataRetrievalResult.ErrorMessage, metadataRetrievalResult.Exception);
+            throw new InvalidOperationException(metadataRetrievalResult.ErrorMessage, metadataRetrievalResult.Exception);
         }
 
         return this.CheckMprVersion(metadataRetrievalResult.Value);
@@ -68,7 +68,7 @@ internal class MprHandler : IMprHandler
         var metadataRetrievalResult = this.metadataRetriever.RetrieveMetadata(mprFilePath);
         if (metadataRetrievalResult.Failed)
         {
-            throw new InvalidOperationException((string)metadataRetrievalResult.ErrorMessage, metadataRetrievalResult.Exception);
+            throw new InvalidOperationException(metadataRetrievalResult.ErrorMessage, metadataRetrievalResult.Exception);
         }
 
         return metadataRetrievalResult.Value;
@@ -98,7 +98,7 @@ internal class MprHandler : IMprHandler
 
         if (project.ConversionNeeded() && !acceptConversion)
         {
-            return Result.Failure<IProject>((LocalizableString)"Conversion needed, but not allowed");
+            return Result.Failure<IProject>("Conversion needed, but not allowed");
         }
 
         if (!project.ConvertProject(mprFilePath, ConversionMode.ToLatest))
@@ -116,12 +116,12 @@ internal class MprHandler : IMprHandler
     public void SaveMpr(IProject project, string mprFilePath, DatabaseFormat databaseFormat = DatabaseFormat.Binary)
     {
         var projectDir = ObjectUtil.ThrowIfNull(Path.GetDirectoryName(mprFilePath));
-        ((IHasWhitelist)this.fileSystem).WithAllowedPath(projectDir, () =>
+        this.fileSystem.WithAllowedPath(projectDir, () =>
         {
             var result = this.projectSaver.SaveProject(project, mprFilePath, databaseFormat);
             if (result.Failed)
             {
-                throw new InvalidOperationException((string)result.ErrorMessage, result.Exception);
+                throw new InvalidOperationException(result.ErrorMessage, result.Exception);
             }
         });
     }

@@ -149,14 +149,14 @@ public class ProjectConverter : IProjectConverter
 
     private void ConvertInPlace(InPlaceConversionSettings inPlaceConversionSettings)
     {
-        ((IHasWhitelist)this.fileSystem).AddAllowedPath(inPlaceConversionSettings.ProjectDirectory);
+        this.fileSystem.AddAllowedPath(inPlaceConversionSettings.ProjectDirectory);
         try
         {
             this.directoryConverter.Convert(inPlaceConversionSettings.ProjectDirectory, inPlaceConversionSettings.CheckForErrors);
         }
         finally
         {
-            ((IHasWhitelist)this.fileSystem).RemoveAllowedPath(inPlaceConversionSettings.ProjectDirectory);
+            this.fileSystem.RemoveAllowedPath(inPlaceConversionSettings.ProjectDirectory);
         }
     }
 }

@@ -96,8 +96,7 @@ namespace Zenranix.MelroDex.Diff
                 );
 
                 _terminal.WriteLine("Comparing apps", StdStream.StdOut);
-                var differ = new Differ(baseMpr, mineMpr);
-                List<DiffItem> diff = differ.Diff();
+                List<DiffItem> diff = new Differ(baseMpr, mineMpr).Diff();
 
                 MprDiff mprDiff = new(options.FilePathBase, options.FilePathMine);
                 foreach (DiffItem item in diff)
@@ -217,14 +216,12 @@ namespace Zenranix.MelroDex.Diff
 
         private static ObjectChangeDetails ToChangeDetails(ObjectStatusItem statusItem)
         {
-            var changeDetails = new ObjectChangeDetails(statusItem.PropertyName)
+            return new ObjectChangeDetails(statusItem.PropertyName)
             {
                 Visual = statusItem.IsPurelyVisual,
                 BaseValue = statusItem.BaseValue,
                 MineValue = statusItem.NewValue
             };
-
-            return changeDetails;
         }
 
         private readonly IVersionChecker versionChecker;

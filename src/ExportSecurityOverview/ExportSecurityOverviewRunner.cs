@@ -68,7 +68,7 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
                     ? AppStoreModuleFilter.IncludeOnlyCustomModules
                     : AppStoreModuleFilter.IncludeAllModules;
             
-            SecurityReportExport securityReportExport = new SecurityReportExport((IDialogs) null, new SecurityReportService(project, appStoreModuleFilter), exportFormat);
+            SecurityReportExport securityReportExport = new SecurityReportExport(null, new SecurityReportService(project, appStoreModuleFilter), exportFormat);
             ConsoleProgressInfo consoleProgressInfo = new ConsoleProgressInfo(new Terminal());
             securityReportExport.ExportEntityAccessData(consoleProgressInfo);
             securityReportExport.ExportDocumentAccessData(consoleProgressInfo);

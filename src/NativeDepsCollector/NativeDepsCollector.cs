@@ -87,8 +87,7 @@ namespace Zenranix.MelroDex.NativeDepsCollector
                                                                           + EnumerableUtil.Separated(conflicts.Select(w => w.Item2.Description).Distinct(), "    " + Environment.NewLine), StdStream.Error);
                 return 5;
             }
-            var dependencies = collected.Dependencies;
-            terminal.WriteLine(JsonConvert.SerializeObject(dependencies, Formatting.Indented), StdStream.Out);
+            terminal.WriteLine(JsonConvert.SerializeObject(collected.Dependencies, Formatting.Indented), StdStream.Out);
             return 0;
         }
 

@@ -72,8 +72,7 @@ namespace Zenranix.MelroDex.Merge.Git
 		private MergeCode DoOnlyV1Merge(IMergeOptions options, IProgressInfo progressInfo)
 		{
 			var mprFiles = new MergeSpecificFilePaths(options.FilePathBase, options.FilePathMine, options.FilePathTheirs);
-			var result = ConvertMprsAndMerge(mprFiles, progressInfo, options.Verbose);
-			return result;
+			return ConvertMprsAndMerge(mprFiles, progressInfo, options.Verbose);
 		}
 
 		private MergeCode DoV2Merge(IMergeOptions options, DatabaseFormat mineFormat, IProgressInfo progressInfo)

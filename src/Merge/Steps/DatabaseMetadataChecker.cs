@@ -16,13 +16,11 @@ public class DatabaseMetadataChecker : IDatabaseMetadataChecker
 
     public string GetVersion(string projectPath)
     {
-        var metadata = databaseManager.RetrieveMetadata(projectPath);
-        return metadata.ProductVersion;
+        return databaseManager.RetrieveMetadata(projectPath).ProductVersion;
     }
 
     public DatabaseFormat GetDatabaseFormat(string projectFilePath)
     {
-        var metadata = databaseManager.RetrieveMetadata(projectFilePath);
-        return metadata.DatabaseFormat;
+        return databaseManager.RetrieveMetadata(projectFilePath).DatabaseFormat;
     }
 }

@@ -24,8 +24,7 @@ internal class POTranslationExporter(IOutput output, IFileSystem fileSystem) : I
             var filePath = Path.Combine(outputPath, $"{project.Name}-{languageCode}.po");
             try
             {
-                var exitCode = GenerateFile(languageCode, force, filePath, projectTexts.OccurrencesWithSourceText);
-                exitCodes.Add(exitCode);
+                exitCodes.Add(GenerateFile(languageCode, force, filePath, projectTexts.OccurrencesWithSourceText));
             }
             catch (Exception e)
             {

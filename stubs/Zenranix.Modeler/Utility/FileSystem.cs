@@ -2,16 +2,12 @@
 // Reads go anywhere; writes and deletes only under an allowed path, otherwise they throw.
 namespace Zenranix.Modeler.Utility
 {
-    public interface IHasWhitelist
+    public interface IFileSystem
     {
         void AddAllowedPath(string path);
         void RemoveAllowedPath(string path);
         void WithAllowedPath(string path, Action action);
         T WithAllowedPath<T>(string path, Func<T> func);
-    }
-
-    public interface IFileSystem : IHasWhitelist
-    {
         bool FileExists(string path);
         bool DirectoryExists(string path);
         string GetCurrentDirectory();
