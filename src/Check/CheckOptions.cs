@@ -69,11 +69,11 @@ namespace Zenranix.MelroDex.Check
 
         protected override void PrintReturnCodes(Action<int, string> printLine)
         {
-            printLine(0, "no issues found");
-            printLine(1, "errors found");
-            printLine(2, "warnings found");
-            printLine(4, "deprecations found");
-            printLine(8, "Best Practice recommendations found");
+            printLine((int)CheckExitCode.OK, "no issues found");
+            printLine((int)CheckExitCode.ERRORS, "errors found");
+            printLine((int)CheckExitCode.WARNINGS, "warnings found");
+            printLine((int)CheckExitCode.DEPRECATIONS, "deprecations found");
+            printLine((int)CheckExitCode.BEST_PRACTICE, "Best Practice recommendations found");
         }
 
         protected override void PrintExamples(Action<string> printLine, string version)

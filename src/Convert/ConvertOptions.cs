@@ -35,7 +35,7 @@ public class ConvertOptions : MxOptions
     protected override void PrintReturnCodes(Action<int, string> printLine)
     {
         base.PrintReturnCodes(printLine);
-        printLine(2, "parsing the command line options failed");
-        printLine(3, "the conversion failed");
+        printLine(ConvertResultCodes.ERROR_PARSING_OPTIONS, "parsing the command line options failed");
+        printLine(ConvertResultCodes.ERROR_CONVERT, "the conversion failed");
     }
 }

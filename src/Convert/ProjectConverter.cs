@@ -39,7 +39,7 @@ public class ProjectConverter : IProjectConverter
     {
         if (this.ValidateParsedOptions(convertOptions).Failed)
         {
-            return 2;
+            return ConvertResultCodes.ERROR_PARSING_OPTIONS;
         }
 
         this.terminal.WriteLine("This is mx convert, version " + this.modelerVersionProvider.GetVersionWithBuildNumber()
@@ -79,12 +79,12 @@ public class ProjectConverter : IProjectConverter
         catch (ConversionException e)
         {
             onConversionException(e);
-            return 3;
+            return ConvertResultCodes.ERROR_CONVERT;
         }
         catch (Exception e)
         {
             onException(e);
-            return 3;
+            return ConvertResultCodes.ERROR_CONVERT;
         }
 
         return 0;

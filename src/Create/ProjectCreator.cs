@@ -28,7 +28,7 @@ public class ProjectCreator : IProjectCreator
         {
             Console.WriteLine(validationResult.ErrorMessage.OriginalValue);
             Console.WriteLine(createProjectOptions.GetUsage());
-            return 2;
+            return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
         }
 
         var outputDir = createProjectOptions.OutputDir ?? this.fileSystem.GetCurrentDirectory();

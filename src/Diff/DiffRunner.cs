@@ -48,7 +48,7 @@ namespace Zenranix.MelroDex.Diff
                 {
                     _terminal.WriteLine(result.ErrorMessage, StdStream.StdOut);
 
-                    return 4;
+                    return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
                 }
 
                 ProjectUtils.AddProjectDirAsAllowedPath(options.FilePathBase);
@@ -62,7 +62,7 @@ namespace Zenranix.MelroDex.Diff
                     if (!options.LooseVersionCheck)
                     {
                         _terminal.WriteLine("Project " + options.FilePathMine + " needs conversion. Cannot diff. Please use -l switch to try automatic conversion.", StdStream.StdOut);
-                        return 4;
+                        return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
                     }
 
                     directoryConverter.Convert(Path.GetDirectoryName(options.FilePathMine), checkForErrors: true);
@@ -73,7 +73,7 @@ namespace Zenranix.MelroDex.Diff
                     if (!options.LooseVersionCheck)
                     {
                         _terminal.WriteLine("Project " + options.FilePathBase + " needs conversion. Cannot diff. Please use -l switch to try automatic conversion.", StdStream.StdOut);
-                        return 4;
+                        return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
                     }
 
                     directoryConverter.Convert(Path.GetDirectoryName(options.FilePathBase), checkForErrors: true);

@@ -29,10 +29,10 @@ namespace Zenranix.MelroDex.ExportJson
         {
             base.PrintReturnCodes(printLine);
 
-            printLine(1, "Wrong project file provided");
-            printLine(2, "Invalid unit type(s)");
-            printLine(3, "Unknown JSON export error");
-            printLine(4, "Project is in different Zenranix version");
+            printLine(JsonExporterResultCodes.WRONG_PROJECT_FILE, "Wrong project file provided");
+            printLine(JsonExporterResultCodes.INVALID_UNIT_TYPES, "Invalid unit type(s)");
+            printLine(JsonExporterResultCodes.UNKNOWN_EXPORT_ERROR, "Unknown JSON export error");
+            printLine(JsonExporterResultCodes.UNSUPPORTED_VERSION, "Project is in different Zenranix version");
         }
         
         protected override string? UsageArguments => "TARGET-FILE";

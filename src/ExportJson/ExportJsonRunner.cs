@@ -47,7 +47,7 @@ namespace Zenranix.MelroDex.ExportJson
                     if (versionProvider.CheckProjectVersion(mprVersion).Failed)
                     {
                         this.terminal.WriteLine("Project is in different Zenranix version - " + mprVersion, StdStream.Error);
-                        return 4;
+                        return JsonExporterResultCodes.UNSUPPORTED_VERSION;
                     }
                 }
 
@@ -55,7 +55,7 @@ namespace Zenranix.MelroDex.ExportJson
                 if (project == null)
                 {
                     this.terminal.WriteLine("Wrong project file provided", StdStream.Error);
-                    return 1;
+                    return JsonExporterResultCodes.WRONG_PROJECT_FILE;
                 }
 
                 var storageUnits = project.GetAllStorageObjects<IStorageUnit>();
@@ -94,7 +94,7 @@ namespace Zenranix.MelroDex.ExportJson
                     if (invalidUnitTypes.Any())
                     {
                         this.terminal.WriteLine(string.Concat("Invalid unit type(s) '", string.Join(", ", invalidUnitTypes), "'"), StdStream.Error);
-                        return 2;
+                        return JsonExporterResultCodes.INVALID_UNIT_TYPES;
                     }
                     
                     var sdkUnitTypes = new HashSet<string>(unitTypes);
@@ -143,7 +143,7 @@ namespace Zenranix.MelroDex.ExportJson
             {
                 terminal.WriteLine("Exception during exporting the model to JSON:", StdStream.Error);
                 terminal.WriteLine(e.Message, StdStream.Error);
-                return 3;
+                return JsonExporterResultCodes.UNKNOWN_EXPORT_ERROR;
             }
         }
 

@@ -29,7 +29,7 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
             if (isTargetingConsole && options.ExportFormat == ExportFormatEnum.xlsx)
             {
                 this.output.Error("'--output-file' has to be specified when exporting to 'xlsx'.");
-                return 200;
+                return ExitCodes.MxExitCodes.OutputError;
             }
             
             string filePathToMpr = Path.GetFullPath(options.FilePathToMpr);
@@ -81,7 +81,7 @@ namespace Zenranix.MelroDex.ExportSecurityOverview
             }
             
             if (isTargetingConsole)
-                return 200;
+                return ExitCodes.MxExitCodes.OutputError;
             
             securityReportExport.SaveToFile(filePathToOutput);
             return 0;

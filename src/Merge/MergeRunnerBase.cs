@@ -41,7 +41,7 @@ namespace Zenranix.MelroDex.Merge
             {
                 this.terminal.WriteLine("Exception during merging:");
                 this.terminal.WriteLine(e.Message);
-                return 129;
+                return (int)MergeCode.Exception;
             }
         }
 

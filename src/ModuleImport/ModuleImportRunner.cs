@@ -36,13 +36,13 @@ namespace Zenranix.MelroDex.ModuleImport
             var mpkAttempt = TryExtractModule(fullPathToMpk, importContext);
 
             if (mpkAttempt > 0) //exit if mpk can't be loaded
-                return MxExitCodes.Get(100, 10, mpkAttempt);
+                return MxExitCodes.Get(MxExitCodes.InputValidationError, MxExitCodes.FirstParameter, mpkAttempt);
 
             var fullMprPath = Path.GetFullPath(moduleImportOptions.FilePathToMpr);
             var mprAttempt = TryExtractProject(fullMprPath, importContext);
 
             if (mprAttempt > 0)
-                return MxExitCodes.Get(100, 20, mprAttempt);
+                return MxExitCodes.Get(MxExitCodes.InputValidationError, MxExitCodes.SecondParameter, mprAttempt);
 
             ProjectUtils.AddProjectDirAsAllowedPath(fullMprPath);
 
@@ -55,7 +55,7 @@ namespace Zenranix.MelroDex.ModuleImport
                     0)
                 {
                     Console.WriteLine($"Module '{importContext.Module.Name}' already exist in the app.");
-                    return MxExitCodes.Get(300, 3);
+                    return MxExitCodes.Get(MxExitCodes.ExecutionError, ModuleImportExitCodes.ProjectContainsThisModuleName);
                 }
 
                 var projectDir = Path.GetDirectoryName(fullMprPath); //e.g. C:\MyStudioProApp
@@ -66,7 +66,7 @@ namespace Zenranix.MelroDex.ModuleImport
 
                 if (extractMpkResult.Failed)
                 {
-                    return MxExitCodes.Get(300, 8);
+                    return MxExitCodes.Get(MxExitCodes.ExecutionError, ModuleImportExitCodes.ImportFailed);
                 }
 
                 Console.WriteLine(
@@ -79,7 +79,7 @@ namespace Zenranix.MelroDex.ModuleImport
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                return MxExitCodes.Get(200, 8);
+                return MxExitCodes.Get(MxExitCodes.OutputError, ModuleImportExitCodes.ImportFailed);
             }
 
             return 0;
@@ -90,7 +90,7 @@ namespace Zenranix.MelroDex.ModuleImport
             if (!File.Exists(fullPathToMpk))
             {
                 Console.WriteLine($"Module: \"{fullPathToMpk}\" does not exist.");
-                return 9;
+                return ModuleImportExitCodes.FileDoesNotExist;
             }
 
             var validationResult = ValidateMpkFileExtension(fullPathToMpk);
@@ -116,13 +116,13 @@ namespace Zenranix.MelroDex.ModuleImport
                 if (moduleImportContext.Module == null)
                 {
                     // no module 
-                    return 4;
+                    return ModuleImportExitCodes.ModuleNotFoundInPackage;
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                return 7; //probably a failure in reading the zip.
+                return ModuleImportExitCodes.ModuleLoadFailed; //probably a failure in reading the zip.
             }
 
             var extractModuleValidation = ValidateModule(moduleImportContext.Module);
@@ -142,7 +142,7 @@ namespace Zenranix.MelroDex.ModuleImport
             if (extension.Equals(".mxmodule", StringComparison.InvariantCultureIgnoreCase))
             {
                 Console.WriteLine("Importing protected module is not supported");
-                return 1;
+                return ModuleImportExitCodes.ModuleIsProtected;
             }
 
             if (!extension.Equals(".mpk", StringComparison.InvariantCultureIgnoreCase))
@@ -159,13 +159,13 @@ namespace Zenranix.MelroDex.ModuleImport
             if (module == null)
             {
                 Console.WriteLine("Module not found in package.");
-                return 4;
+                return ModuleImportExitCodes.ModuleNotFoundInPackage;
             }
 
             if (module.IsThemeModule)
             {
                 Console.WriteLine("Importing theme module is not supported");
-                return 2;
+                return ModuleImportExitCodes.ModuleIsTheme;
             }
 
             return 0;
@@ -176,7 +176,7 @@ namespace Zenranix.MelroDex.ModuleImport
             if (!File.Exists(fullMprPath))
             {
                 Console.WriteLine($"Project: \"{fullMprPath}\" does not exist.");
-                return 9;
+                return ModuleImportExitCodes.FileDoesNotExist;
             }
 
             var projectVersionValidation = ValidateProjectFileVersion(fullMprPath);
@@ -191,7 +191,7 @@ namespace Zenranix.MelroDex.ModuleImport
             if (projectResult.Failed)
             {
                 Console.WriteLine(projectResult.Exception?.Message);
-                return 6;
+                return ModuleImportExitCodes.ProjectLoadFailed;
             }
 
             moduleImportContext.Project = projectResult.Value;
@@ -209,7 +209,7 @@ namespace Zenranix.MelroDex.ModuleImport
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                return 5;
+                return ModuleImportExitCodes.ProjectVersionNotSupported;
             }
         }
 

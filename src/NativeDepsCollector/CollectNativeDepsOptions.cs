@@ -19,7 +19,7 @@ public class CollectNativeDepsOptions : MxOptions
     protected override void PrintReturnCodes(Action<int, string> printLine)
     {
         base.PrintReturnCodes(printLine);
-        printLine(3, "the project is in an inconsistent state");
-        printLine(5, "there are dependency conflicts");
+        printLine(CollectNativeDepsResultCodes.ERROR_INCONSISTENT_MODEL, "the project is in an inconsistent state");
+        printLine(CollectNativeDepsResultCodes.ERROR_DEPENDENCY_CONFLICT, "there are dependency conflicts");
     }
 }

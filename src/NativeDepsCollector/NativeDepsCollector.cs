@@ -58,13 +58,13 @@ namespace Zenranix.MelroDex.NativeDepsCollector
             {
                 terminal.WriteLine(projectValidation.ErrorMessage, StdStream.Error);
                 terminal.WriteLine(options.GetUsage(), StdStream.Error);
-                return 2;
+                return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
             }
             var versionValidation = ValidateVersion(options);
             if (versionValidation.Failed)
             {
                 terminal.WriteLine(versionValidation.ErrorMessage, StdStream.Error);
-                return 4;
+                return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
             }
             var project = mprHandler.LoadMpr(options.Project);
             packageManager.RefreshPackages(project);
@@ -78,14 +78,14 @@ namespace Zenranix.MelroDex.NativeDepsCollector
             if (consistencyErrors.Any())
             {
                 terminal.WriteLine(EnumerableUtil.Separated(consistencyErrors, Environment.NewLine + Environment.NewLine), StdStream.Error);
-                return 3;
+                return CollectNativeDepsResultCodes.ERROR_INCONSISTENT_MODEL;
             }
             var conflicts = collected.Conflicting;
             if (conflicts.Any())
             {
                 terminal.WriteLine("Project contains dependency conflicts:" + Environment.NewLine + Environment.NewLine
                                                                           + EnumerableUtil.Separated(conflicts.Select(w => w.Item2.Description).Distinct(), "    " + Environment.NewLine), StdStream.Error);
-                return 5;
+                return CollectNativeDepsResultCodes.ERROR_DEPENDENCY_CONFLICT;
             }
             terminal.WriteLine(JsonConvert.SerializeObject(collected.Dependencies, Formatting.Indented), StdStream.Out);
             return 0;

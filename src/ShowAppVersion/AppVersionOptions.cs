@@ -46,7 +46,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
             }
 
             Console.WriteLine("Project file specified " + FilePathToMpr + " doesn't exist");
-            return MxExitCodes.Get(111);
+            return MxExitCodes.Get(MxExitCodes.InputValidationError, MxExitCodes.FirstParameter, MxExitCodes.FileNotFound);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using CommandLine;
 using Zenranix.Common;
+using Zenranix.MelroDex.AppVersion;
 using Zenranix.MelroDex.ExitCodes;
 using Zenranix.Modeler.Packages;
 
@@ -22,7 +23,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
 
             if (!SemVerUtil.IsSemVerFormat(Version)) {
                 Console.WriteLine("Version " + Version + " not in the correct format.");
-                return MxExitCodes.Get(100, 20, 4);
+                return MxExitCodes.Get(MxExitCodes.InputValidationError, MxExitCodes.SecondParameter, AppVersionExitCodes.VersionFormatInvalid);
             }
 
 
@@ -30,9 +31,9 @@ namespace Zenranix.MelroDex.ShowAppVersion {
         }
 
         protected override void PrintReturnCodes(Action<int, string> printLine) {
-            printLine(0, "Ok");
-            printLine(MxExitCodes.Get(300, 10, 3), "Distribution as a solution is not enabled for the app");
-            printLine(MxExitCodes.Get(100, 20, 4), "Version is not in SemVer format");
+            printLine(MxExitCodes.Ok, "Ok");
+            printLine(MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.DistributionNotEnabled), "Distribution as a solution is not enabled for the app");
+            printLine(MxExitCodes.Get(MxExitCodes.InputValidationError, MxExitCodes.SecondParameter, AppVersionExitCodes.VersionFormatInvalid), "Version is not in SemVer format");
         }
     }
 }

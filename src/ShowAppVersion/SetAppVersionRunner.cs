@@ -4,6 +4,7 @@ using Zenranix.CommandLine.Shared.Progress;
 using Zenranix.Modeler.Projects;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
+using Zenranix.MelroDex.AppVersion;
 using Zenranix.MelroDex.ExitCodes;
 
 namespace Zenranix.MelroDex.ShowAppVersion {
@@ -25,18 +26,18 @@ namespace Zenranix.MelroDex.ShowAppVersion {
                 .Do(options.FilePathToMpr, GetApplicationDistributionSettings);
             if (appDistrSettings.Failed) {
                 terminal.WriteLine("Project file " + options.FilePathToMpr + " was created with Zenranix version that doesn't support Solution versioning.");
-                return MxExitCodes.Get(300, 10, 2);
+                return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, MxExitCodes.MprTooOld);
             }
 
             if (!appDistrSettings.Value.IsDistributable) {
                 // You cannot set version if this app is not distributable.
                 terminal.WriteLine("Distribution is not enabled for this app.");
-                return MxExitCodes.Get(300, 10, 3);
+                return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.DistributionNotEnabled);
             }
 
             var modifyResult = databaseManager.Do(options.FilePathToMpr, db => SetApplicationVersion(db, options.Version));
             if (modifyResult.Failed) {
-                return MxExitCodes.Get(200, 10, 9);
+                return MxExitCodes.Get(MxExitCodes.OutputError, MxExitCodes.FirstParameter, AppVersionExitCodes.CannotSaveOutputFile);
             }
 
             terminal.WriteLine("Solution Version is set to " + options.Version + " for app " + options.FilePathToMpr);

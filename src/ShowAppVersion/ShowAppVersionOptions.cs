@@ -2,6 +2,7 @@ using System;
 using CommandLine;
 using Zenranix.Common;
 using Zenranix.Modeler.Utility;
+using Zenranix.MelroDex.AppVersion;
 using Zenranix.MelroDex.ExitCodes;
 
 namespace Zenranix.MelroDex.ShowAppVersion {
@@ -15,10 +16,10 @@ namespace Zenranix.MelroDex.ShowAppVersion {
         protected override string SpecificHelpText { get { return "Show the Application Version of a distributable application"; } }
 
         protected override void PrintReturnCodes(Action<int, string> printLine) {
-            printLine(0, "Ok");
+            printLine(MxExitCodes.Ok, "Ok");
 
-            printLine(MxExitCodes.Get(300, 10, 5), "-b was specified but the app is not based on a solution");
-            printLine(MxExitCodes.Get(300, 10, 3), "-b was not specified but Distribution as a solution is not enabled for the app");
+            printLine(MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.NotBasedOnASolution), "-b was specified but the app is not based on a solution");
+            printLine(MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.DistributionNotEnabled), "-b was not specified but Distribution as a solution is not enabled for the app");
         }
     }
 }

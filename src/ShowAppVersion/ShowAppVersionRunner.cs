@@ -2,6 +2,7 @@ using System;
 using Zenranix.CommandLine.Shared;
 using Zenranix.Modeler.Storage;
 using Zenranix.Modeler.Utility;
+using Zenranix.MelroDex.AppVersion;
 using Zenranix.MelroDex.ExitCodes;
 
 namespace Zenranix.MelroDex.ShowAppVersion {
@@ -26,7 +27,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
                     .Do(options.FilePathToMpr, GetApplicationDistributionSettings);
                 if (appDistrSettingsResult.Failed) {
                     terminal.WriteLine("Project file " + options.FilePathToMpr + " was created with Zenranix version that doesn't support Solution versioning.");
-                    return MxExitCodes.Get(300, 10, 2);
+                    return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, MxExitCodes.MprTooOld);
                 }
 
                 var appDistrSettings = appDistrSettingsResult.Value;
@@ -35,7 +36,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
                     //Asked to get app version from app mgr
                     if (string.IsNullOrWhiteSpace(appDistrSettings.BasedOnVersion)) {
                         //Zenranix/Gallery compatibility not currently introduced for this app
-                        return MxExitCodes.Get(300, 10, 5);
+                        return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.NotBasedOnASolution);
                     }
 
                     //Gallery or Zenranix app
@@ -45,7 +46,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
 
                 if (!appDistrSettings.IsDistributable) {
                     // Distribution is not enabled for this app, not possible to retrieve version
-                    return MxExitCodes.Get(300, 10, 3);
+                    return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, AppVersionExitCodes.DistributionNotEnabled);
                 }
 
                 terminal.WriteLine(appDistrSettings.Version);
@@ -54,7 +55,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
             } catch (Exception e) {
                 terminal.WriteLine(e);
 
-                return 300;
+                return MxExitCodes.ExecutionError;
             }
         }
     }

@@ -125,7 +125,7 @@ namespace Zenranix.MelroDex.Translation
             if (databaseFormat == DatabaseFormat.Unknown)
             {
                 output.Error($"Could not determine mpr storage format for '{project.FilePath}'.");
-                return 300;
+                return ExitCodes.MxExitCodes.ExecutionError;
             }
 
             var result = projectSaver.SaveProject(project: project, filePath: project.FilePath, format: databaseFormat, criticalDocuments: null, progress: null);
@@ -133,7 +133,7 @@ namespace Zenranix.MelroDex.Translation
             {
                 output.Error("Failed to save project, see details below.");
                 output.Error(result.ErrorMessage);
-                return 300;
+                return ExitCodes.MxExitCodes.ExecutionError;
             }
 
             output.Info("Project saved successfully.");

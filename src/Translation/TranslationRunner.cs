@@ -69,7 +69,7 @@ namespace Zenranix.MelroDex.Translation
                 output.Info(ex.Message);
                 output.Info(ex.StackTrace);
             }
-            return 300;
+            return ExitCodes.MxExitCodes.ExecutionError;
         }
 
         private int ValidateOptions(TranslationOptions options, out string mprFullPath, out string translationFullPath)
@@ -80,27 +80,27 @@ namespace Zenranix.MelroDex.Translation
             if (!options.Import && !options.Export)
             {
                 output.Error("Please specify import or export.");
-                return 30;
+                return ExitCodes.MxExitCodes.InvalidParameter;
             }
 
             if (options.Import && options.Export)
             {
                 output.Error("Both import and export are specified, please choose one of both.");
-                return 30;
+                return ExitCodes.MxExitCodes.InvalidParameter;
             }
 
             fileSystem.AddAllowedPath(mprFullPath);
             if (!fileSystem.FileExists(mprFullPath))
             {
                 output.Error($"Mpr file '{mprFullPath}' does not exist.");
-                return 100;
+                return ExitCodes.MxExitCodes.InputValidationError;
             }
 
             fileSystem.AddAllowedPath(translationFullPath);
             if (!fileSystem.DirectoryExists(options.TranslationPath))
             {
                 output.Error($"Translation output / input path '{translationFullPath}' does not exist.");
-                return 100;
+                return ExitCodes.MxExitCodes.InputValidationError;
             }
 
             if (options.FileType == TranslationFileType.None)
@@ -108,7 +108,7 @@ namespace Zenranix.MelroDex.Translation
                 if (!string.IsNullOrEmpty(options.InputFileType))
                 {
                     output.Error($"Unsupported format: {options.InputFileType}.");
-                    return 100;
+                    return ExitCodes.MxExitCodes.InputValidationError;
                 }
                 options.InputFileType = "xlsx";
                 output.Warning("No file type specified, defaulting to xlsx.");
@@ -124,19 +124,19 @@ namespace Zenranix.MelroDex.Translation
             if (string.IsNullOrEmpty(sourceLanguageCode))
             {
                 output.Error("Please specify the source language code, or set a default language for the App.");
-                return 30;
+                return ExitCodes.MxExitCodes.InvalidParameter;
             }
 
             if (Language.FromCode(sourceLanguageCode) == null)
             {
                 output.Error($"The specified language code is not supported: {sourceLanguageCode}.");
-                return 30;
+                return ExitCodes.MxExitCodes.InvalidParameter;
             }
 
             if (!project.Settings.LanguageSettings.GetLanguageCodes().Contains(sourceLanguageCode))
             {
                 output.Error($"The specified language code is not a part of the project: {sourceLanguageCode}.");
-                return 30;
+                return ExitCodes.MxExitCodes.InvalidParameter;
             }
 
             return 0;

@@ -32,14 +32,14 @@ namespace Zenranix.MelroDex.UpdateWidgets
             {
                 Console.Error.WriteLine(result.ErrorMessage);
                 Console.Error.WriteLine(options.GetUsage());
-                return 2;
+                return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
             }
 
             var validateProjectVersionResult = ValidateVersion(options);
             if (validateProjectVersionResult.Failed)
             {
                 Console.Error.WriteLine(validateProjectVersionResult.ErrorMessage);
-                return 4;
+                return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
             }
 
             var project = mprHandler.LoadMpr(options.Project);

@@ -44,14 +44,14 @@ internal class WidgetUpdaterTool : IWidgetUpdaterTool
         {
             this.terminal.WriteLine(validationResult.ErrorMessage, StdStream.Error);
             this.terminal.WriteLine(options.GetUsage(), StdStream.Error);
-            return 2;
+            return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
         }
 
         var validateProjectVersionResult = this.ValidateVersion(options);
         if (validateProjectVersionResult.Failed)
         {
             this.terminal.WriteLine(validateProjectVersionResult.ErrorMessage, StdStream.Error);
-            return 4;
+            return ToolsetReturnCodes.ERROR_UNSUPPORTED_VERSION;
         }
 
         var project = this.mprHandler.LoadMpr(options.Project);

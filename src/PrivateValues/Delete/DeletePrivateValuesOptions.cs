@@ -54,6 +54,6 @@ public class DeletePrivateValuesOptions : MxOptions
     protected override void PrintReturnCodes(Action<int, string> printLine)
     {
         printLine(0,"the command ran successfully.");
-        printLine(2,"there is something wrong with the command-line options.");
+        printLine(ToolsetReturnCodes.ERROR_PARSING_OPTIONS,"there is something wrong with the command-line options.");
     }
 }

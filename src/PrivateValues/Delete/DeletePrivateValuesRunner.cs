@@ -26,7 +26,7 @@ internal class DeletePrivateValuesRunner : IDeletePrivateValuesRunner
         {
             terminal.WriteLine(validationResult.ErrorMessage.OriginalValue, StdStream.Error);
             terminal.WriteLine(options.GetUsage(), StdStream.Out);
-            return 2;
+            return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
         }
 
         var values = privateValuesManager.RetrieveAll();
@@ -49,7 +49,7 @@ internal class DeletePrivateValuesRunner : IDeletePrivateValuesRunner
             {
                 terminal.WriteLine("Error: item should be path, version and key separated by whitespace", StdStream.Error);
                 terminal.WriteLine(options.GetUsage(), StdStream.Out);
-                return 2;
+                return ToolsetReturnCodes.ERROR_PARSING_OPTIONS;
             }
             values = values.Where(value => value == parsedItem);
         }

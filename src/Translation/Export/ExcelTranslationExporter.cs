@@ -27,7 +27,7 @@ internal class ExcelTranslationExporter(IOutput output, IFileSystem fileSystem) 
             if (!force && fileSystem.FileExists(filePath))
             {
                 output.Error($"Output file '{filePath}' exists, use force option to overwrite, PO file not exported.");
-                return 200;
+                return ExitCodes.MxExitCodes.OutputError;
             }
             
             var languageCodes = projectTexts.TranslatableLanguageCodes.ToList();
@@ -46,7 +46,7 @@ internal class ExcelTranslationExporter(IOutput output, IFileSystem fileSystem) 
             output.Error($"Unexpected error generating excel file: '{filePath}' see details below.");
             output.Info(e.Message);
             output.Info(e.StackTrace);
-            return 300;
+            return ExitCodes.MxExitCodes.ExecutionError;
         }
     }
 
@@ -85,15 +85,15 @@ internal class ExcelTranslationExporter(IOutput output, IFileSystem fileSystem) 
     private static void ExportHeaders(string sourceLanguageCode, IReadOnlyList<string> translationLanguageCodes, ISheet worksheet)
     {
         var headerRow = worksheet.CreateRow(0);
-        headerRow.CreateCell(0).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.ZENRANIX_REFERENCE_COLUMN_HEADER });
+        headerRow.CreateCell(ExcelTranslationExportFormat.ZENRANIX_REFERENCE_COLUMN_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.ZENRANIX_REFERENCE_COLUMN_HEADER });
 
         // During import these are deliberately skipped to allow friendlier structure of sheet. 
-        headerRow.CreateCell(1).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.MODULE_DESCRIPTION_HEADER });
-        headerRow.CreateCell(2).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.DOCUMENT_DESCRIPTION_HEADER });
-        headerRow.CreateCell(3).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.PATH_DESCRIPTION_HEADER });
-        headerRow.CreateCell(4).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.ELEMENT_DESCRIPTION_HEADER });
+        headerRow.CreateCell(ExcelTranslationExportFormat.MODULE_DESCRIPTION_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.MODULE_DESCRIPTION_HEADER });
+        headerRow.CreateCell(ExcelTranslationExportFormat.DOCUMENT_DESCRIPTION_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.DOCUMENT_DESCRIPTION_HEADER });
+        headerRow.CreateCell(ExcelTranslationExportFormat.PATH_DESCRIPTION_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.PATH_DESCRIPTION_HEADER });
+        headerRow.CreateCell(ExcelTranslationExportFormat.ELEMENT_DESCRIPTION_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.ELEMENT_DESCRIPTION_HEADER });
         
-        headerRow.CreateCell(5).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.GetSourceTextColumnHeader(sourceLanguageCode)});
+        headerRow.CreateCell(ExcelTranslationExportFormat.SOURCE_TEXT_COLUMN_INDEX).SetCellValue(new XSSFRichTextString { String = ExcelTranslationExportFormat.GetSourceTextColumnHeader(sourceLanguageCode)});
         var excelColumn = ExcelTranslationExportFormat.FIRST_TRANSLATION_INDEX;
         foreach (var languageCode in translationLanguageCodes)
         {

@@ -31,7 +31,7 @@ internal class POTranslationExporter(IOutput output, IFileSystem fileSystem) : I
                 output.Error($"Unexpected error generating file: '{filePath}' see details below.");
                 output.Info(e.Message);
                 output.Info(e.StackTrace);
-                exitCodes.Add(300);
+                exitCodes.Add(ExitCodes.MxExitCodes.ExecutionError);
             }
         }
         return exitCodes.Count <= 0 ? 0 : ExitCodes.MxExitCodes.Get(exitCodes.ToArray());
@@ -42,7 +42,7 @@ internal class POTranslationExporter(IOutput output, IFileSystem fileSystem) : I
         if (!overwriteFile && fileSystem.FileExists(filePath))
         {
             output.Error($"PO file '{filePath}' exists, use force option to overwrite.");
-            return 200;
+            return ExitCodes.MxExitCodes.OutputError;
         }
 
         output.Info($"Generating PO file to '{filePath}'.");

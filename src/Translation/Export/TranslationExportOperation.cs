@@ -29,7 +29,7 @@ internal class TranslationExportOperation : ITranslationExportOperation
         if (exporter == null)
         {
             _output.Error($"No exporter registered for file type: {fileType}.");
-            return 300;
+            return ExitCodes.MxExitCodes.ExecutionError;
         }
 
         _output.Info("Collecting translatable texts from project using source language code: " + sourceLanguageCode + ".");

@@ -27,7 +27,7 @@ internal class ExcelTranslationImporter(IOutput output, IFileSystem fileSystem) 
             if (!fileSystem.FileExists(excelFilePath))
             {
                 output.Error($"Excel file does not exist: '{excelFilePath}'.");
-                return 100;
+                return ExitCodes.MxExitCodes.InputValidationError;
             }
 
             output.Info($"Loading excel file: '{excelFilePath}'.");
@@ -40,7 +40,7 @@ internal class ExcelTranslationImporter(IOutput output, IFileSystem fileSystem) 
             output.Error($"Unexpected error reading excel file: '{excelFilePath}' see details below.");
             output.Info(e.Message);
             output.Info(e.StackTrace);
-            return 300;
+            return ExitCodes.MxExitCodes.ExecutionError;
         }
     }
 
@@ -60,7 +60,7 @@ internal class ExcelTranslationImporter(IOutput output, IFileSystem fileSystem) 
         if (sheet == null)
         {
             output.Error($"Sheet '{ExcelTranslationExportFormat.WORKSHEET_NAME}' does not exist in workbook.");
-            return 100;
+            return ExitCodes.MxExitCodes.InputValidationError;
         }
 
         var sheetValidationResult = ValidateSheetFormat(sourceLanguageCode, sheet, out var sourceColumnIndex, out var translatedLanguageIndexesAndCodes);
@@ -80,14 +80,14 @@ internal class ExcelTranslationImporter(IOutput output, IFileSystem fileSystem) 
             {
                 output.Error($"Error reading row {row + 1}.");
                 output.Error(e.Message);
-                return 300;
+                return ExitCodes.MxExitCodes.ExecutionError;
             }
             catch (Exception e)
             {
                 output.Error($"Error reading row {row + 1} see details below.");
                 output.Info(e.Message);
                 output.Info(e.StackTrace);
-                return 300;
+                return ExitCodes.MxExitCodes.ExecutionError;
             }
         }
         
@@ -156,7 +156,7 @@ internal class ExcelTranslationImporter(IOutput output, IFileSystem fileSystem) 
         sourceColumnIndex = ValidateAndConsumeMetadataHeaders(headerRow, sourceLanguageCode);
         if (sourceColumnIndex < 0)
         {
-            return 100;
+            return ExitCodes.MxExitCodes.InputValidationError;
         }
 
         // We know that start after the source text column header there are columns in the format: "XX_YY", so 5 characters.

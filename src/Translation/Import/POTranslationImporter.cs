@@ -47,7 +47,7 @@ internal class POTranslationImporter(IOutput output, IFileSystem fileSystem) : I
             {
                 output.Error($"Language code '{languageCode}' is not supported by this Zenranix version.");
                 output.Info($"Expected any of: {string.Join(", ", Language.PredefinedLanguages.Select(l => l.Code))}");
-                exitCodes.Add(100);
+                exitCodes.Add(ExitCodes.MxExitCodes.InputValidationError);
                 continue;
             }
 
@@ -60,7 +60,7 @@ internal class POTranslationImporter(IOutput output, IFileSystem fileSystem) : I
                 output.Error($"Unexpected error generating file: '{importFilePath}' see details below.");
                 output.Info(e.Message);
                 output.Info(e.StackTrace);
-                exitCodes.Add(300);
+                exitCodes.Add(ExitCodes.MxExitCodes.ExecutionError);
             }
         }
 
@@ -78,14 +78,14 @@ internal class POTranslationImporter(IOutput output, IFileSystem fileSystem) : I
             output.Error($"Failed to read PO catalog {filePath}.");
             foreach (var diagnostic in parseResult.Diagnostics)
                 output.Error(diagnostic.ToString());
-            return 100;
+            return ExitCodes.MxExitCodes.InputValidationError;
         }
         var poCatalog = parseResult.Catalog;
 
         if (!IsSameLanguageCode(poCatalog.Language, language.Code))
         {
             output.Error($"PO File {filePath} contains different language: '{poCatalog.Language}' from the files language: {language.Code}.");
-            return 100;
+            return ExitCodes.MxExitCodes.InputValidationError;
         }
 
         foreach (var value in poCatalog.Values)

@@ -24,7 +24,7 @@ internal class TranslationImportOperation(
         if (importer == null)
         {
             output.Error($"No importer registered for file type: {fileType}.");
-            return 300;
+            return ExitCodes.MxExitCodes.ExecutionError;
         }
 
         output.Info($"Collecting translatable texts from project using source language code: {sourceLanguageCode}.");
