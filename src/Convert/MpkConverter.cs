@@ -57,13 +57,18 @@ public class MpkConverter : IMpkConverter
         this.terminal.WriteLine($"Unpacking the input mpk file '{inputFilePath}'.");
         this.mpkHandler.UnpackMpk(inputFilePath, temporaryDirectory);
 
-        var project = this.directoryConverter.Convert(temporaryDirectory, checkForErrors);
+        try
+        {
+            var project = this.directoryConverter.Convert(temporaryDirectory, checkForErrors);
 
-        this.terminal.WriteLine($"Exporting the output mpk file '{outputFilePath}'.");
-        this.mpkHandler.CreateMpk(project, outputFilePath);
-
-        this.terminal.WriteLine("Removing temporary files.");
-        this.fileSystem.DeleteDirectory(temporaryDirectory);
+            this.terminal.WriteLine($"Exporting the output mpk file '{outputFilePath}'.");
+            this.mpkHandler.CreateMpk(project, outputFilePath);
+        }
+        finally
+        {
+            this.terminal.WriteLine("Removing temporary files.");
+            this.fileSystem.WithAllowedPath(temporaryDirectory, () => this.fileSystem.DeleteDirectory(temporaryDirectory));
+        }
 
         this.terminal.WriteEmptyLine();
     }

@@ -25,7 +25,7 @@ internal class MpkHandler : IMpkHandler
 
     public void UnpackMpk(string mpkFilePath, string targetDirectory)
     {
-        var zipFile = new ZipFile(mpkFilePath);
+        using var zipFile = new ZipFile(mpkFilePath);
         foreach (var zipEntry in zipFile)
         {
             if (!PathUtil.IsInRootPath(Path.Combine(targetDirectory, zipEntry.FileName), targetDirectory))

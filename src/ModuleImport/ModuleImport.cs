@@ -57,11 +57,13 @@ namespace Zenranix.MelroDex.ModuleImport
     }
     #endregion
 
-    internal class ModuleImportContext
+    internal class ModuleImportContext : IDisposable
     {
         public IProject Project { get; set; }
         public IModule Module { get; set; }
         public ZipFile ZipFile { get; set; }
         public ModelerPackage ModulePackage { get; set; }
+
+        public void Dispose() => ZipFile?.Dispose();
     }
 }

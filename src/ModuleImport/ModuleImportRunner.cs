@@ -31,7 +31,7 @@ namespace Zenranix.MelroDex.ModuleImport
 
         public int Run(ModuleImportOptions moduleImportOptions)
         {
-            var importContext = new ModuleImportContext();
+            using var importContext = new ModuleImportContext();
             var fullPathToMpk = Path.GetFullPath(moduleImportOptions.FilePathToMpk);
             var mpkAttempt = TryExtractModule(fullPathToMpk, importContext);
 

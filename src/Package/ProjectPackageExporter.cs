@@ -78,7 +78,15 @@ internal class ProjectPackageExporter(
         {
             case DataSnapshotType.NewSnapshot:
                 var tempSnapshotFile = PathUtil.GetTempFileName();
-                snapshotter.CreateSnapshot(project, tempSnapshotFile);
+                try
+                {
+                    snapshotter.CreateSnapshot(project, tempSnapshotFile);
+                }
+                catch
+                {
+                    fileSystem.DeleteFile(tempSnapshotFile);
+                    throw;
+                }
                 packageManifest.AddFile("data-snapshot.zip", tempSnapshotFile);
                 return tempSnapshotFile;
             case DataSnapshotType.ProjectSnapshot:

@@ -71,7 +71,7 @@ namespace Zenranix.MelroDex.Translation
 
             public override int GetHashCode()
             {
-                return System.HashCode.Combine(LanguageCode, Key, Text);
+                return System.HashCode.Combine(LanguageCode, Key ?? string.Empty, Text ?? string.Empty);
             }
 
             private static bool AreSame(string left, string right)

@@ -192,6 +192,22 @@ public class PackagesTests
         Assert.Contains(message, result.Out);
     }
 
+    [Fact]
+    public void ConvertPackageThatFailsLeavesNoTemporaryFiles()
+    {
+        using var app = TestApp.Create();
+        using (var zip = ZipFile.Open(Path.Combine(app.Dir, "empty.mpk"), ZipArchiveMode.Create))
+            zip.CreateEntry("package.xml");
+        var temp = Directory.CreateTempSubdirectory("mx-temp-").FullName;
+
+        var (exitCode, output, _) = Mx.RunWith(app.Dir, "TMPDIR", temp, "convert", "empty.mpk", "new.mpk");
+
+        Assert.Equal(3, exitCode);
+        Assert.Contains("There are no mpr files", output);
+        Assert.Empty(Directory.GetDirectories(temp));
+        Directory.Delete(temp, true);
+    }
+
     [Theory]
     [InlineData("No input or output specified.", "convert", "only.mpk")]
     [InlineData("No app directory specified for in-place conversion.", "convert", "-p")]

@@ -45,6 +45,9 @@ public class SettingsTests
         Assert.Contains("Nope.mpr doesn't exist", missing.Out);
         File.WriteAllText(Path.Combine(app.Dir, "Bad.mpr"), "no project");
         Assert.Equal(Mx.Code(312), app.Mx("show-app-version", "Bad.mpr").ExitCode);
+        var bad = app.Mx("set-app-version", "Bad.mpr", "2.0.0");
+        Assert.Equal(Mx.Code(312), bad.ExitCode);
+        Assert.Contains("file is not a database", bad.Out);
         app.EditSettings("Settings$DistributionSettings", d => d.Remove());
         Assert.Equal(Mx.Code(300), app.Mx("show-app-version", "App.mpr").ExitCode);
     }

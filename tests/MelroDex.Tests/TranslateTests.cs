@@ -99,6 +99,11 @@ public class TranslateTests
         var result = app.Mx("translate", app.Mpr, app.Dir, "-i", "-t", "po");
         Assert.Equal(100, result.ExitCode);
         Assert.Contains("Line 1:", result.Err);
+
+        File.WriteAllText(Path.Combine(app.Dir, "App-nl_NL.po"), "msgid \"Save\"\nmsgstr \"Bewaar\"\n");
+        result = app.Mx("translate", app.Mpr, app.Dir, "-i", "-t", "po");
+        Assert.Equal(100, result.ExitCode);
+        Assert.Contains("contains different language: ''", result.Err);
     }
 
     [Theory]

@@ -65,6 +65,7 @@ namespace Zenranix.MelroDex.Package.Module
                 finally
                 {
                     fileSystem.RemoveAllowedPath(project.ProjectDir);
+                    fileSystem.RemoveAllowedPath(exportFolder);
                 }
 
                 terminal.WriteLine("Done.");

@@ -246,7 +246,15 @@ public class SolutionPackageExporter(
             case DataSnapshotType.NewSnapshot:
                 var tempSnapshotFile = PathUtil.GetTempFileName();
                 info?.ReportMessage("Creating snapshot...");
-                snapshotter.CreateSnapshot(project, tempSnapshotFile);
+                try
+                {
+                    snapshotter.CreateSnapshot(project, tempSnapshotFile);
+                }
+                catch
+                {
+                    fileSystem.DeleteFile(tempSnapshotFile);
+                    throw;
+                }
                 packageManifest.AddFile("data-snapshot.zip", tempSnapshotFile);
                 return tempSnapshotFile;
             case DataSnapshotType.ProjectSnapshot:

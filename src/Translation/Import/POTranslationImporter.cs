@@ -114,7 +114,7 @@ internal class POTranslationImporter(IOutput output, IFileSystem fileSystem) : I
 
     private static bool IsSameLanguageCode(string firstLanguageCode, string otherLanguageCode)
     {
-        var firstCode = firstLanguageCode.Replace("-", "_");
+        var firstCode = firstLanguageCode?.Replace("-", "_");
         var otherCode = otherLanguageCode.Replace("-", "_");
         return otherCode.Equals(firstCode, StringComparison.Ordinal);
     }
