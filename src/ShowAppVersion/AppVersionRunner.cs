@@ -20,6 +20,7 @@ namespace Zenranix.MelroDex.ShowAppVersion {
 
                 return Result.Success<IDistributionSettings>(project.Settings.DistributionSettings);
             } catch (Exception e) {
+                terminal.WriteLine(e);
                 return Result.Failure<IDistributionSettings>(e);
             }
         }

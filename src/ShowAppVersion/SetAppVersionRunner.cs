@@ -25,7 +25,6 @@ namespace Zenranix.MelroDex.ShowAppVersion {
             var appDistrSettings = databaseManager
                 .Do(options.FilePathToMpr, GetApplicationDistributionSettings);
             if (appDistrSettings.Failed) {
-                terminal.WriteLine(appDistrSettings.Exception);
                 terminal.WriteLine("Project file " + options.FilePathToMpr + " was created with Zenranix version that doesn't support Solution versioning.");
                 return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, MxExitCodes.MprTooOld);
             }

@@ -26,7 +26,6 @@ namespace Zenranix.MelroDex.ShowAppVersion {
                 var appDistrSettingsResult = databaseManager
                     .Do(options.FilePathToMpr, GetApplicationDistributionSettings);
                 if (appDistrSettingsResult.Failed) {
-                    terminal.WriteLine(appDistrSettingsResult.Exception);
                     terminal.WriteLine("Project file " + options.FilePathToMpr + " was created with Zenranix version that doesn't support Solution versioning.");
                     return MxExitCodes.Get(MxExitCodes.ExecutionError, MxExitCodes.FirstParameter, MxExitCodes.MprTooOld);
                 }
